@@ -1,0 +1,6 @@
+namespace ESFramework.Core
+{
+    public sealed class NullBodyContract
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System.Net.Sockets;
+using ESFramework.Core;
+
+namespace HeaderSessions
+{
+	internal sealed class StreamConnectionKey : Sessions.MessageBufferBase
+	{
+		public StreamConnectionKey(NetworkStream net_Stream, IUserAddress address, int headerLength) : base(net_Stream, address)
+		{
+			this.headerBuffer = new byte[headerLength];
+		}
+
+		public byte[] GetHeaderBuffer()
+		{
+			return this.headerBuffer;
+		}
+
+		private byte[] headerBuffer;
+	}
+}

@@ -1,0 +1,12 @@
+using IOTXbctQADERiorXVD;
+
+namespace Monitoring
+{
+	internal class ConnectionCounter : IConnectionCounter
+	{
+		public int GetConnectionCount()
+		{
+			return 0;
+		}
+	}
+}

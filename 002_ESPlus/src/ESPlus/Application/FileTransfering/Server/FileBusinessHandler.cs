@@ -1,0 +1,27 @@
+using ESPlus.FileTransceiver;
+
+namespace ESPlus.Application.FileTransfering.Server
+{
+      public class FileBusinessHandler : IFileHandler, IFileBusinessHandler
+    {
+        #region IFileHandler 成员
+
+        public virtual string ReadyToAcceptFile(string senderID, string fileName, long fileLength, string comment, string fileID, ResumedFileItem resumedFileItem)
+        {
+            if (resumedFileItem != null)//续传
+            {
+                return resumedFileItem.LocalFileSavePath;
+            }
+            return comment;
+        }
+
+        /// <summary>
+        /// 空...
+        /// </summary>
+        public void OnResponseOfReceiver(TransmittingFileInfo info, bool agreed)
+        {
+        }
+
+        #endregion
+    }
+}

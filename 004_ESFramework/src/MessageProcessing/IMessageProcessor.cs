@@ -1,0 +1,13 @@
+using ESFramework.SL.Application.Basic;
+
+namespace MessageProcessing
+{
+    /// <summary>
+    /// Handles only the message types for which CanAccept is true.
+    /// </summary>
+    internal interface IMessageProcessor
+    {
+        bool CanAccept(int messageType);
+        NetworkMessage Process(NetworkMessage message);
+    }
+}

@@ -1,0 +1,31 @@
+using System.Reflection;
+
+namespace PropertyCache
+{
+    /// <summary>
+    /// Holds a PropertyInfo array; the parameterless constructor leaves the array null.
+    /// </summary>
+    class PropertyInfoHolder
+    {
+        private PropertyInfo[] propertyInfos;
+
+        public PropertyInfoHolder()
+        {
+        }
+
+        public PropertyInfoHolder(PropertyInfo[] ary)
+        {
+            propertyInfos = ary;
+        }
+
+        public PropertyInfo[] GetPropertyInfos()
+        {
+            return propertyInfos;
+        }
+
+        public void SetPropertyInfos(PropertyInfo[] infos)
+        {
+            propertyInfos = infos;
+        }
+    }
+}
