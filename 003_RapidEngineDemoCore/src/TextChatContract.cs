@@ -2,7 +2,6 @@ using System;
 using ESBasic;
 using System.Windows.Forms;
 using System.Drawing;
-using ESFramework.Engine.ContractStyle.Stream.Utility;
 using ESFramework.Engine.ContractStyle.Stream;
 
 namespace RapidEngineDemo.Core

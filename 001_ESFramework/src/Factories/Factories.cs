@@ -1,6 +1,8 @@
 using Readers;
 using TextProtocol;
 using UdpProtocol;
+using TcpReceivers;
+using UdpReceivers;
 
 namespace Factories
 {
@@ -152,7 +154,7 @@ namespace ReceiveResults
             this.invalidType = invalidType;
 
             if (invalidType == ESFramework.Core.MessageInvalidType.Valid)
-                throw new Exception(StringLookup.Get("VABoAGUAIABDAHQAbwByACAAagB1AHMAdAAgAHMAdQBwAHAAbwByAHQAIABJAG4AdgBhAGwAaQBkACAATQBlAHMAcwBhAGcAZQAgACEA"));
+                throw new Exception(StringLookup.DecodeBase64Unicode("VABoAGUAIABDAHQAbwByACAAagB1AHMAdAAgAHMAdQBwAHAAbwByAHQAIABJAG4AdgBhAGwAaQBkACAATQBlAHMAcwBhAGcAZQAgACEA"));
         }
 
         public ESFramework.Core.UserAddress GetSourceAddress()
@@ -311,6 +313,7 @@ namespace StreamParsing
     using ESFramework;
     using ESFramework.Core;
     using System;
+    using Sessions;
 
     internal sealed class TextStreamBuffer : MessageBufferBase
     {
@@ -1513,7 +1516,6 @@ namespace ESFramework.Server.UserManagement
     using System;
     using System.Collections.Generic;
     using ESBasic;
-    using ESBasic.Threading.Application;
     using ESFramework.Core;
     
     /// <summary>

@@ -1,4 +1,3 @@
-using IOTXbctQADERiorXVD;
 
 namespace Monitoring
 {

@@ -5,7 +5,7 @@ using ESFramework.Core;
 
 namespace Sessions
 {
-	internal abstract class MessageBufferBase : QqOpgsPBOLSEys0pdp.IConnectionInfo
+	internal abstract class MessageBufferBase : IConnectionInfo
 	{
 		public MessageBufferBase(NetworkStream stream, IUserAddress addr)
 		{

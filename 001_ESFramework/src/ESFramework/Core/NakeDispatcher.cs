@@ -28,7 +28,7 @@ namespace ESFramework.Core
             IMessageProcesser processer = this.factory.CreateProcesser(msg.Header.MessageType);
             if (processer == null)
             {
-                string str = string.Format(StringLookup.t("VABoAGUAIABNAGUAcwBzAGEAZwBlACAAUAByAG8AYwBlAHMAcwBlAHIAIABPAG4AIABLAGUAeQAgAFsAewAwAH0AXQAgAGkAcwAgAG4AbwB0ACAAZgBvAHUAbgBkACAAIQA="), msg.Header.MessageType);
+                string str = string.Format(StringLookup.DecodeBase64Unicode("VABoAGUAIABNAGUAcwBzAGEAZwBlACAAUAByAG8AYwBlAHMAcwBlAHIAIABPAG4AIABLAGUAeQAgAFsAewAwAH0AXQAgAGkAcwAgAG4AbwB0ACAAZgBvAHUAbgBkACAAIQA="), msg.Header.MessageType);
                 throw new Exception(str);
             }
 

@@ -121,7 +121,7 @@ namespace ESFramework.Engine.ContractStyle.Stream
 
         public override string ToString()
         {
-            return string.Format(StringLookup.t("TQBlAHMAcwBhAGcAZQBUAHkAcABlADoAewAwAH0ALABVAHMAZQByAEkARAA6AHsAMQB9ACwARABlAHMAdABVAHMAZQByAEkARAA6AHsAMgB9AA=="), this.header.MessageType, this.header.UserID, this.header.DestUserID);
+            return string.Format(StringLookup.DecodeBase64Unicode("TQBlAHMAcwBhAGcAZQBUAHkAcABlADoAewAwAH0ALABVAHMAZQByAEkARAA6AHsAMQB9ACwARABlAHMAdABVAHMAZQByAEkARAA6AHsAMgB9AA=="), this.header.MessageType, this.header.UserID, this.header.DestUserID);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace ESFramework.Engine.ContractStyle.Text
 
         public override string ToString()
         {
-            return string.Format(StringLookup.t("TQBlAHMAcwBhAGcAZQBUAHkAcABlADoAewAwAH0ALABVAHMAZQByAEkARAA6AHsAMQB9ACwARABlAHMAdABVAHMAZQByAEkARAA6AHsAMgB9AA=="), this.header.MessageType, this.header.UserID, this.header.DestUserID);
+            return string.Format(StringLookup.DecodeBase64Unicode("TQBlAHMAcwBhAGcAZQBUAHkAcABlADoAewAwAH0ALABVAHMAZQByAEkARAA6AHsAMQB9ACwARABlAHMAdABVAHMAZQByAEkARAA6AHsAMgB9AA=="), this.header.MessageType, this.header.UserID, this.header.DestUserID);
         }
     }
 }
