@@ -58,21 +58,21 @@ namespace SilverlightClient
                 return;
             }
 
-            if (logonResult == LogonResult.NoUser)
+            if (logonResult == LogonResult.ErrorUserOrPassword)
             {    
                 MessageBox.Show("用户名或密码错误！");
                 return;
             }
 
-            if (logonResult == LogonResult.HaveLogoned)
+            if (logonResult == LogonResult.HadLoggedOn)
             { 
                 
                 MessageBox.Show("已经在其它地方登陆！");
                 return;
             }
 
-            // Any result other than NoUser or HaveLogoned reaches this point. The page is wired to
-            // the engine before it becomes visible.
+            // Any result other than ErrorUserOrPassword or HadLoggedOn reaches this point. The page is
+            // wired to the engine before it becomes visible.
             mainPage.Initialize(rapidPassiveEngine);
 
             app.RedirectTo(mainPage); 

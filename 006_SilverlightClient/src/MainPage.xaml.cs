@@ -9,7 +9,6 @@ using System.Windows.Media.Animation;
 using System.Text;
 using ESFramework.SL.Rapid;
 using ESFramework.SL.Application.Basic;
-using ESFramework.SL.Kernal;
 using ESFramework.SL.Application.CustomizeInfo;
 
 namespace SilverlightClient

@@ -1,5 +1,7 @@
 using System;
 using ESFramework.SL.Application.Basic;
+using ContractSerialization;
+using Messaging;
 
 namespace MessageBuffering
 {

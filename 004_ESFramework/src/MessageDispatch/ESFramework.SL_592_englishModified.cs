@@ -3,7 +3,7 @@ using ESFramework.SL.Application.Basic;
 using ESFramework.SL.Core;
 using ContractSerialization;
 using MessageProcessing;
-using Messages;
+using Messaging;
 using TcpNetworking;
 
 namespace MessageDispatch
@@ -81,7 +81,7 @@ namespace MessageDispatch
             }
             if (message.GetHeader().MessageType == messageTypes.FriendNotify)
             {
-                FriendNotifyContract friendNotifyContract = contractSerializer.Deserialize<FriendNotifyContract>(message);
+                FriendNotifyContract friendNotifyContract = contractSerializer.ReadBody<FriendNotifyContract>(message);
                 if (friendNotifyContract.Connected)
                 {
                     businessHandler.OnFriendConnected(friendNotifyContract.FriendUserID);
@@ -94,7 +94,7 @@ namespace MessageDispatch
             }
             if (message.GetHeader().MessageType == messageTypes.GroupMemberNotify)
             {
-                GroupMemberNotifyContract groupMemberNotifyContract = contractSerializer.Deserialize<GroupMemberNotifyContract>(message);
+                GroupMemberNotifyContract groupMemberNotifyContract = contractSerializer.ReadBody<GroupMemberNotifyContract>(message);
                 if (groupMemberNotifyContract.Connected)
                 {
                     businessHandler.OnGroupmateConnected(groupMemberNotifyContract.MemberID);
@@ -107,10 +107,10 @@ namespace MessageDispatch
             }
             if (message.GetHeader().MessageType == messageTypes.Broadcast)
             {
-                BroadcastContract broadcastContract = contractSerializer.Deserialize<BroadcastContract>(message);
+                BroadcastContract broadcastContract = contractSerializer.ReadBody<BroadcastContract>(message);
                 // A null UserID, or the one fixed sender ID, marks a broadcast as coming from the
                 // server rather than from another user.
-                if (message.GetHeader().UserID == StringCodec.Decode("XwAwAA==") || message.GetHeader().UserID == null)
+                if (message.GetHeader().UserID == StringCodec.FromBase64Unicode("XwAwAA==") || message.GetHeader().UserID == null)
                 {
                     businessHandler.HandleBroadcastFromServer(broadcastContract.Message);
                 }

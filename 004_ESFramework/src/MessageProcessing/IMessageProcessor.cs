@@ -1,4 +1,5 @@
 using ESFramework.SL.Application.Basic;
+using Messaging;
 
 namespace MessageProcessing
 {

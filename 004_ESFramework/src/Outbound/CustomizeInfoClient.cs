@@ -1,12 +1,12 @@
 using ESFramework.SL.Application.CustomizeInfo;
-using StreamMessaging;
+using ContractSerialization;
 using TcpNetworking;
 
 namespace Outbound
 {
     /// <summary>
-    /// Sends custom information through the engine. SetRoomInfo, SetCodec and SetEngine must be
-    /// called before any send, since every send dereferences all three.
+    /// Sends custom information through the engine. SetMessageTypes, SetSerializer and
+    /// SetTcpEngine must be called before any send, since every send dereferences all three.
     /// </summary>
     internal class CustomizeInfoClient : ICustomizeInfoOutter
     {
@@ -30,7 +30,7 @@ namespace Outbound
             return _informationReady;
         }
 
-        public void SetUserId(string userId)
+        public void SetCurrentUserID(string userId)
         {
             this._userId = userId;
             // Only this setter marks the client ready; the id is stored as given, even if null or
@@ -47,21 +47,21 @@ namespace Outbound
         /// <summary>
         /// 应用情景配置器
         /// </summary>
-        public void SetRoomInfo(CustomizeInfoMessageTypeRoom _castInfo)
+        public void SetMessageTypes(CustomizeInfoMessageTypeRoom _castInfo)
         {
             this._configurator = _castInfo;
         }
         /// <summary>
         /// 注册序列化器
         /// </summary>
-        public void SetCodec(ContractSerializer _serializer)
+        public void SetSerializer(ContractSerializer _serializer)
         {
             serializer = _serializer;
         }
         /// <summary>
         /// 注册传输器
         /// </summary>
-        public void SetEngine(TcpPassiveEngine engine)
+        public void SetTcpEngine(TcpPassiveEngine engine)
         {
             transmitOutter = engine;
         }

@@ -6,11 +6,10 @@ using ESFramework.SL.Application.CustomizeInfo;
 
 namespace Processing
 {
-    using Common;
     using Common2;
     using Messaging;
     using MessageProcessing;
-    using StreamMessaging;
+    using ContractSerialization;
     using TcpNetworking;
 
     /// <summary>
@@ -35,7 +34,7 @@ namespace Processing
 
         public CustomizeInfoBuilder() { }
 
-        public void SetMessageSerializer(ContractSerializer t)
+        public void SetSerializer(ContractSerializer t)
         {
             serializer = t;
         }
@@ -67,7 +66,7 @@ namespace Processing
         /// <summary>
         /// 句柄信息
         /// </summary>
-        public void SetMessageEngine(TcpPassiveEngine transmitter)
+        public void SetTcpEngine(TcpPassiveEngine transmitter)
         {
             this._transmitter = transmitter;
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Messages;
+using Messaging;
 using ResourceCaching;
 
 namespace RequestTracking
@@ -25,7 +25,7 @@ namespace RequestTracking
 
         private string BuildKey(int messageType, int messageID)
         {
-            return string.Format(StringCodec.Decode("ewAwAH0AXwB7ADEAfQA="), messageType, messageID);
+            return string.Format(StringCodec.FromBase64Unicode("ewAwAH0AXwB7ADEAfQA="), messageType, messageID);
         }
 
         internal void Register(NetworkMessage message)
@@ -80,7 +80,7 @@ namespace RequestTracking
                     return response;
                 }
             }
-            throw new Exception(StringCodec.Decode("VABpAG0AZQBvAHUAdAAhAA=="));
+            throw new Exception(StringCodec.FromBase64Unicode("VABpAG0AZQBvAHUAdAAhAA=="));
         }
         public void SetTimeoutSeconds(int seconds)
         {

@@ -94,7 +94,7 @@ namespace Serialization
                 // type.
                 return BitConverter.GetBytes((int)value);
             }
-            throw new Exception(string.Format(StringCodec.Decode("TgBvAHQAIABTAHUAcABwAG8AcgB0ACAAdABoAGUAIABUAHkAcABlACAAewAwAH0AIAAhAA=="), type));
+            throw new Exception(string.Format(StringCodec.FromBase64Unicode("TgBvAHQAIABTAHUAcABwAG8AcgB0ACAAdABoAGUAIABUAHkAcABlACAAewAwAH0AIAAhAA=="), type));
         }
 
         public static byte[] SerializeValue<T>(T value) where T : struct
@@ -203,7 +203,7 @@ namespace Serialization
                 offset += 4;
                 return Enum.ToObject(type, enumValue);
             }
-            throw new Exception(string.Format(StringCodec.Decode("TgBvAHQAIABTAHUAcABwAG8AcgB0ACAAdABoAGUAIABUAHkAcABlACAAewAwAH0AIAAhAA=="), type));
+            throw new Exception(string.Format(StringCodec.FromBase64Unicode("TgBvAHQAIABTAHUAcABwAG8AcgB0ACAAdABoAGUAIABUAHkAcABlACAAewAwAH0AIAAhAA=="), type));
         }
     }
 }

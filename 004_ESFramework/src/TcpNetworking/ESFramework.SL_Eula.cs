@@ -6,8 +6,8 @@ using ESFramework.SL.Application.Basic;
 using ESFramework.SL.Core;
 using ContractSerialization;
 using MessageBuffering;
-using MessageHandling;
-using Messages;
+using EcxDVB22JNhPAZfqE8;
+using Messaging;
 using RequestTracking;
 
 namespace TcpNetworking
@@ -22,7 +22,7 @@ namespace TcpNetworking
         private Socket socket;
         private MessageAssembler messageAssembler;
         private ResponseWaiter responseWaiter;
-        private MessagePipeline messagePipeline;
+        private ReceivedMessageDispatcher messagePipeline;
         private ContractSerializer contractSerializer = new ContractSerializer();
         private ManualResetEvent connectDone = new ManualResetEvent(initialState: false);
         private bool connected = false;
@@ -73,11 +73,11 @@ namespace TcpNetworking
         {
             return endPoint;
         }
-        public void Connect(string host, int port, int bufferSize, MessagePipeline pipeline, ResponseWaiter waiter)
+        public void Connect(string host, int port, int bufferSize, ReceivedMessageDispatcher pipeline, ResponseWaiter waiter)
         {
             messageAssembler = new MessageAssembler(bufferSize, contractSerializer);
             messagePipeline = pipeline;
-            messagePipeline.ExceptionRaised += OnPipelineException;
+            messagePipeline.Error += OnPipelineException;
             responseWaiter = waiter;
             endPoint = new DnsEndPoint(host, port);
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -212,7 +212,7 @@ namespace TcpNetworking
             // receive.
             while (message != null)
             {
-                NetworkMessage response = messagePipeline.HandleMessage(message);
+                NetworkMessage response = messagePipeline.Dispatch(message);
                 if (response != null)
                 {
                     SocketAsyncEventArgs socketAsyncEventArgs = new SocketAsyncEventArgs();

@@ -1,6 +1,9 @@
 using ESFramework.SL.Core;
 using ESFramework.SL.Application.Basic;
 using ESFramework.SL.Application.CustomizeInfo;
+using ContractSerialization;
+using Outbound;
+using Processing;
 
 namespace ESFramework.SL.Rapid
 {
@@ -144,7 +147,7 @@ namespace ESFramework.SL.Rapid
             tcpEngine.AutoReconnect = true;
             TcpNetworking.TcpPassiveEngine engine = tcpEngine;
             // The custom-information builder is listed ahead of the basic router.
-            MessageDistribution.MessageDistributor distributor = new MessageDistribution.MessageDistributor(engine, new MessageProcessing.IMessageProcessor[]
+            EcxDVB22JNhPAZfqE8.ReceivedMessageDispatcher distributor = new EcxDVB22JNhPAZfqE8.ReceivedMessageDispatcher(engine, new MessageProcessing.IMessageProcessor[]
 			{
 				customizeBuilder,
 				basicRouter

@@ -76,7 +76,7 @@ namespace ESFramework.SL.Application.Basic
             {
                 // Read-only and non-int properties are skipped, and so is the property matched by
                 // name, so the base is not offset by itself.
-                if (!property.CanWrite || property.PropertyType != typeof(int) || property.Name == StringCodec.Decode("UwB0AGEAcgB0AEsAZQB5AA=="))
+                if (!property.CanWrite || property.PropertyType != typeof(int) || property.Name == StringCodec.FromBase64Unicode("UwB0AGEAcgB0AEsAZQB5AA=="))
                     continue;
                 int value = (int)property.GetValue(this, null);
                 int key = value + startKey;

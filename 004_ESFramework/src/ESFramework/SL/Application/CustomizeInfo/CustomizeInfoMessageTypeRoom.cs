@@ -49,7 +49,7 @@ namespace ESFramework.SL.Application.CustomizeInfo
             PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
             foreach (PropertyInfo property in properties)
             {
-                if (!property.CanWrite || property.PropertyType != typeof(int) || property.Name == StringCodec.Decode("UwB0AGEAcgB0AEsAZQB5AA=="))
+                if (!property.CanWrite || property.PropertyType != typeof(int) || property.Name == StringCodec.FromBase64Unicode("UwB0AGEAcgB0AEsAZQB5AA=="))
                     continue;
                 int value = (int)property.GetValue(this, null);
                 int key = value + startKey;
