@@ -40,7 +40,7 @@ namespace ESPlus.Widgets
             this.columnHeader7});
             this.listView1.Dock = System.Windows.Forms.DockStyle.Fill;
             this.listView1.Location = new System.Drawing.Point(0, 0);
-            this.listView1.Name = EncodedStringLookup.l("bABpAHMAdABWAGkAZQB3ADEA");
+            this.listView1.Name = EncodedStringLookup.DecodeBase64Unicode("bABpAHMAdABWAGkAZQB3ADEA");
             this.listView1.Size = new System.Drawing.Size(903, 264);
             this.listView1.TabIndex = 0;
             this.listView1.UseCompatibleStateImageBehavior = false;
@@ -48,45 +48,45 @@ namespace ESPlus.Widgets
             // 
             // columnHeader1
             // 
-            this.columnHeader1.Text = EncodedStringLookup.l("KHU3YhZ/91M=");
+            this.columnHeader1.Text = EncodedStringLookup.DecodeBase64Unicode("KHU3YhZ/91M=");
             this.columnHeader1.Width = 125;
             // 
             // columnHeader2
             // 
-            this.columnHeader2.Text = EncodedStringLookup.l("e3ZVX/Zl9JU=");
+            this.columnHeader2.Text = EncodedStringLookup.DecodeBase64Unicode("e3ZVX/Zl9JU=");
             this.columnHeader2.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
             this.columnHeader2.Width = 150;
             // 
             // columnHeader3
             // 
-            this.columnHeader3.Text = EncodedStringLookup.l("");
+            this.columnHeader3.Text = EncodedStringLookup.DecodeBase64Unicode("");
             this.columnHeader3.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
             this.columnHeader3.Width = 100;
             // 
             // columnHeader4
             // 
-            this.columnHeader4.Text = EncodedStringLookup.l("");
+            this.columnHeader4.Text = EncodedStringLookup.DecodeBase64Unicode("");
             this.columnHeader4.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
             this.columnHeader4.Width = 200;
             // 
             // columnHeader5
             // 
-            this.columnHeader5.Text = EncodedStringLookup.l("KHU3YjBXQFc=");
+            this.columnHeader5.Text = EncodedStringLookup.DecodeBase64Unicode("KHU3YjBXQFc=");
             this.columnHeader5.Width = 150;
             // 
             // columnHeader6
             // 
-            this.columnHeader6.Text = EncodedStringLookup.l("");
+            this.columnHeader6.Text = EncodedStringLookup.DecodeBase64Unicode("");
             // 
             // columnHeader7
             // 
-            this.columnHeader7.Text = EncodedStringLookup.l("");
+            this.columnHeader7.Text = EncodedStringLookup.DecodeBase64Unicode("");
             this.columnHeader7.Width = 120;
             // 
             // UserDisplayer
             // 
             this.Controls.Add(this.listView1);
-            this.Name = EncodedStringLookup.l("VQBzAGUAcgBEAGkAcwBwAGwAYQB5AGUAcgA=");
+            this.Name = EncodedStringLookup.DecodeBase64Unicode("VQBzAGUAcgBEAGkAcwBwAGwAYQB5AGUAcgA=");
             this.Size = new System.Drawing.Size(903, 264);
             this.ResumeLayout(false);
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using ESBasic;
-using ESBasic.Threading;
 using ESBasic.ObjectManagement;
 using ESBasic.ObjectManagement.Managers;
 
@@ -15,10 +14,7 @@ using ESFramework.Server;
 using ESFramework.Server.UserManagement;
 
 using ESPlus.Core;
-using ESPlus.Core.Server;
-using ESPlus.Rapid;
 using ESPlus.Group;
-using ESPlus.Object;
 
 
 namespace ESPlus.Application.CustomizeInfo.Server
@@ -199,7 +195,7 @@ namespace ESPlus.Application.CustomizeInfo.Server
         /// </summary>
         public void Send(string userID, int informationType, byte[] info)
         {
-            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.l("XwAwAA=="), customizeInfoMessageTypeRoom.Information, new BinaryInformationContract(informationType, info), userID);
+            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.DecodeBase64Unicode("XwAwAA=="), customizeInfoMessageTypeRoom.Information, new BinaryInformationContract(informationType, info), userID);
             regularSender.SendMessage(msg, userID);
         }
         /// <summary>
@@ -209,7 +205,7 @@ namespace ESPlus.Application.CustomizeInfo.Server
         /// </summary>
         public void SendCertainlyToLocal(string userID, int informationType, byte[] info)
         {
-            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.l("XwAwAA=="), customizeInfoMessageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
+            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.DecodeBase64Unicode("XwAwAA=="), customizeInfoMessageTypeRoom.InformationNeedAck, new BinaryInformationContract(informationType, info), userID);
             regularSender.SendMessage(msg, userID);
             this.responseManager.PickupResponse(this.customizeInfoMessageTypeRoom.Ack, msg.Header.MessageID);
         }
@@ -218,7 +214,7 @@ namespace ESPlus.Application.CustomizeInfo.Server
         /// </summary>
         public void Post(string userID, int informationType, byte[] info)
         {
-            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.l("XwAwAA=="), customizeInfoMessageTypeRoom.Information, new BinaryInformationContract(informationType, info), userID);
+            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.DecodeBase64Unicode("XwAwAA=="), customizeInfoMessageTypeRoom.Information, new BinaryInformationContract(informationType, info), userID);
             regularSender.PostMessage(msg, userID);
         }
         /// <summary>
@@ -226,7 +222,7 @@ namespace ESPlus.Application.CustomizeInfo.Server
         /// </summary>
         public byte[] QueryLocalClient(string userID, int informationType, byte[] info)
         {
-            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.l("XwAwAA=="), customizeInfoMessageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
+            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.DecodeBase64Unicode("XwAwAA=="), customizeInfoMessageTypeRoom.Request, new BinaryInformationContract(informationType, info), userID);
             regularSender.SendMessage(msg, userID);
             IMessage msgResp = this.responseManager.PickupResponse(this.customizeInfoMessageTypeRoom.Response, msg.Header.MessageID);
             BinaryInformationContract contract = plusContractHelper.ParseBody<BinaryInformationContract>(msgResp);
@@ -237,13 +233,13 @@ namespace ESPlus.Application.CustomizeInfo.Server
         /// </summary>
         public void SendBroacast(string groupID, int informationType, byte[] info)
         {
-            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.l("XwAwAA=="), customizeInfoMessageTypeRoom.Broadcast, new BinaryInformationContract(informationType, info), groupID);
+            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.DecodeBase64Unicode("XwAwAA=="), customizeInfoMessageTypeRoom.Broadcast, new BinaryInformationContract(informationType, info), groupID);
             List<string> list = this.platformUserManager.SelectOnlineUserFrom(this.groupManager.GetMemberList(groupID));
             regularSender.SendMessage(msg, list);
         }
         public void PostBroacast(string groupID, int informationType, byte[] info)
         {
-            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.l("XwAwAA=="), customizeInfoMessageTypeRoom.Broadcast, new BinaryInformationContract(informationType, info), groupID);
+            IMessage msg = plusContractHelper.CreateMessage<BinaryInformationContract>(EncodedStringLookup.DecodeBase64Unicode("XwAwAA=="), customizeInfoMessageTypeRoom.Broadcast, new BinaryInformationContract(informationType, info), groupID);
             List<string> list = this.platformUserManager.SelectOnlineUserFrom(this.groupManager.GetMemberList(groupID));
             regularSender.PostMessage(msg, list);
         }
