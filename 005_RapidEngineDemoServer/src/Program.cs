@@ -29,7 +29,7 @@ namespace RapidEngineDemo.Server
                 AuthorizationVerifier.SetAuthorizedUser("FreeUser", "");
                 RapidServerEngine.Initialize(4530, new CustomizeInfoBusinessHandler(), new BasicBusinessHandler(), new FileBusinessHandler(), null, null);
                 //设置使用新登录挤掉旧登录：
-                RapidServerEngine .UserManager.RelogonMode = RelogonMode.CloseOldClient;
+                RapidServerEngine .UserManager.RelogonMode = RelogonMode.ReplaceOld;
                 //用创建的快速引擎初始化服务器主窗体：
                 MainServerForm frmServer = new MainServerForm();
                 RapidServerEngine.ConfigMainServerForm(frmServer);

@@ -11,5 +11,10 @@ namespace ESPlus.Group
         /// 分组的全部成员
         /// </summary>
         List<string> GetMemberList(string groupID);
+
+        /// <summary>
+        /// 与该用户同在某个分组中的全部用户
+        /// </summary>
+        List<string> GetGroupmates(string userID);
     }
 }
