@@ -21,7 +21,7 @@ namespace RapidEngineDemo.Server
         //处理自定义请求的示例：
         public byte[] HandleRequest(string sourceUserID, int requestInfoType, byte[] requestInfo)
         {
-            if (requestInfoType == 100)
+            if (requestInfoType == InformationTypes.ClientCallServer)
             {
                 string requestInfoString = Encoding.UTF8.GetString(requestInfo);
                 string respnseInfoString = requestInfoString + " 已经被服务端处理了！";
