@@ -91,11 +91,11 @@ namespace Tests.EndToEnd
         /// <summary>
         /// The server as 005 starts it, on a free port, with new logons replacing old ones.
         /// </summary>
-        public static RapidServerEngine StartServer(out int port, ServerBasicHandler basicHandler = null, ServerRecorder customizeHandler = null, ESPlus.Group.IGroupManager groupManager = null)
+        public static RapidServerEngine StartServer(out int port, ServerBasicHandler basicHandler = null, ServerRecorder customizeHandler = null, ESPlus.Group.IGroupManager groupManager = null, ESPlus.FileTransceiver.IFileBusinessHandler fileHandler = null)
         {
             port = FreePort();
             RapidServerEngine server = new RapidServerEngine();
-            server.Initialize(port, customizeHandler ?? new ServerRecorder(), basicHandler ?? new RapidEngineDemo.Server.BasicBusinessHandler(), new ESPlus.Application.FileTransfering.Server.FileBusinessHandler(), null, groupManager);
+            server.Initialize(port, customizeHandler ?? new ServerRecorder(), basicHandler ?? new RapidEngineDemo.Server.BasicBusinessHandler(), fileHandler ?? new ESPlus.Application.FileTransfering.Server.FileBusinessHandler(), null, groupManager);
             server.UserManager.RelogonMode = ESFramework.Server.UserManagement.RelogonMode.ReplaceOld;
             return server;
         }
