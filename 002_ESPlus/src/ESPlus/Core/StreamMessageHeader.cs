@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using ESFramework.Core;
 using ESFramework.Engine.ContractStyle.Stream;
 
@@ -115,7 +114,7 @@ namespace ESPlus.Core
 
         private static void WriteID(string id, byte[] buff, int offset)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(id ?? "");
+            byte[] bytes = DefaultStringEncoder.Instance.GetBytesFromStr(id);
             if (bytes.Length > IDLength)
             {
                 throw new ArgumentException("An ID of more than 32 bytes does not fit the header: " + id);
@@ -131,7 +130,7 @@ namespace ESPlus.Core
             {
                 count++;
             }
-            return Encoding.UTF8.GetString(data, offset, count);
+            return DefaultStringEncoder.Instance.GetStrFromStream(data, offset, count);
         }
     }
 }
