@@ -99,6 +99,21 @@ namespace Tests.EndToEnd
         }
 
         [Fact]
+        public void GroupmateLogonAndClose_AreToldToTheOnlineMembers()
+        {
+            int port;
+            Harness.StartServer(out port, null, null, new OneGroup());
+            ClientRecorder aliceEvents = new ClientRecorder();
+            RapidPassiveEngine alice = Harness.Logon(port, "alice", aliceEvents);
+            RapidPassiveEngine bob = Harness.Logon(port, "bob", new ClientRecorder());
+
+            aliceEvents.Expect("groupmate online bob");
+            bob.Close();
+            aliceEvents.Expect("groupmate offline bob");
+            alice.Close();
+        }
+
+        [Fact]
         public void ServerCalls_SendReachesTheClientAndQueryLocalClientReturnsItsAnswer()
         {
             int port;

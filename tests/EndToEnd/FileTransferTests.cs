@@ -131,6 +131,28 @@ namespace Tests.EndToEnd
         }
 
         [Fact]
+        public void SenderWhoClosesMidFile_LeavesNoTempFileAndNoSavedFile()
+        {
+            int port;
+            Harness.StartServer(out port);
+            string dir = NewDirectory();
+            string savePath = Path.Combine(dir, "saved.bin");
+
+            using (PlainClient sender = new PlainClient(port, "sender"))
+            {
+                sender.Send(PlainClient.FileRoom.BeginSendFile, new BeginSendFileContract("origin.bin", 6, DateTime.Now, savePath, "file4"), "");
+                Assert.True(PlainClient.Helper.ParseBody<RejectOrAcceptFileContract>(sender.Read()).Agree);
+                sender.Send(PlainClient.FileRoom.FilePackageData, new FilePackageContract(new FilePackage("file4", new byte[] { 1, 2, 3 }, false)), "");
+            }
+            for (int i = 0; i < 100 && File.Exists(savePath + ".temp"); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Empty(Directory.GetFiles(dir));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void BeginSendFileToAnotherUser_ReachesThatUser()
         {
             int port;

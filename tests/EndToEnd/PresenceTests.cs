@@ -86,6 +86,10 @@ namespace Tests.EndToEnd
             Assert.Equal(LogonResult.Succeed, client.Initialize("alice", "", "127.0.0.1", port, events, events));
 
             events.Expect("timed out");
+            for (int i = 0; i < 100 && server.UserManager.IsUserOnLine("alice"); i++)
+            {
+                Thread.Sleep(100);
+            }
             Assert.False(server.UserManager.IsUserOnLine("alice"));
         }
 

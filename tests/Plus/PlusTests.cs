@@ -106,7 +106,7 @@ namespace Tests.Plus
             ResponseManager manager = new ResponseManager(5, 1);
             StreamPlusContractHelper helper = new StreamPlusContractHelper();
             IMessage response = helper.CreateMessage<BinaryInformationContract>("u", 204, null, "_0", 9);
-            System.Threading.ThreadPool.QueueUserWorkItem(s => { System.Threading.Thread.Sleep(200); manager.PushResponse(response); });
+            new System.Threading.Thread(() => { System.Threading.Thread.Sleep(200); manager.PushResponse(response); }).Start();
 
             Assert.Same(response, manager.PickupResponse(204, 9));
             Assert.Same(response, manager.PopResponse(204, 9));

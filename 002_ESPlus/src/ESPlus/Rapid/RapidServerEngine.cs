@@ -83,6 +83,10 @@ namespace ESPlus.Rapid
             fileProcesser.FileBusinessHandler = fileBusinessHandler;
             fileProcesser.RegularSender = regularSender;
             fileProcesser.PlatformUserManager = this.userManager;
+            // 发送者下线时，取消其正在发来的文件并删除临时文件。
+            FileReceiverManager fileReceiverManager = new FileReceiverManager();
+            fileProcesser.FileReceiverManager = fileReceiverManager;
+            this.userManager.SomeOneDisconnected += delegate(UserData data) { fileReceiverManager.OnDestUserOffline(data.UserID); };
 
             ProcesserFactory processerFactory = new ProcesserFactory(new IMessageProcesser[] { basicProcesser, this.customizeInfoMessageProcesser, fileProcesser });
             this.tcpServerEngine.MessageDispatcher = new MessageDispatcher(new NakeDispatcher(processerFactory), new MessagePipe());

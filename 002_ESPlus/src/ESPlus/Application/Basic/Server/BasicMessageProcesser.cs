@@ -67,8 +67,8 @@ namespace ESPlus.Application.Basic.Server
         /// </summary>
         public void Initialize()
         {
-            this.userManager.SomeOneConnected += delegate(UserData data) { this.NotifyFriends(data.UserID, true); };
-            this.userManager.SomeOneDisconnected += delegate(UserData data) { this.NotifyFriends(data.UserID, false); };
+            this.userManager.SomeOneConnected += delegate(UserData data) { this.NotifyFriends(data.UserID, true); this.NotifyGroupmates(data.UserID, true); };
+            this.userManager.SomeOneDisconnected += delegate(UserData data) { this.NotifyFriends(data.UserID, false); this.NotifyGroupmates(data.UserID, false); };
             this.userManager.SomeOneBeingPushedOut += delegate(UserData data) { this.NotifyAndClose(data, this.basicMessageTypeRoom.BeingPushedOutNotify); };
             this.userManager.SomeOneTimeOuted += delegate(UserData data) { this.NotifyAndClose(data, this.basicMessageTypeRoom.TimeoutNotify); };
         }
@@ -107,9 +107,7 @@ namespace ESPlus.Application.Basic.Server
             }
             else if (messageType == this.basicMessageTypeRoom.GetAllOnlineGroupmates)
             {
-                List<string> groupmates = this.groupManager == null ? new List<string>() : this.userManager.SelectOnlineUserFrom(this.groupManager.GetGroupmates(userID));
-                groupmates.Remove(userID);
-                response = new ResUsersContract(groupmates);
+                response = new ResUsersContract(this.GetOnlineGroupmates(userID));
             }
             else if (messageType == this.basicMessageTypeRoom.QueryOnline)
             {
@@ -174,6 +172,25 @@ namespace ESPlus.Application.Basic.Server
             friends.Remove(userID);
             IMessage msg = this.plusContractHelper.CreateMessage<FriendNotifyContract>(NetServerID, this.basicMessageTypeRoom.FriendNotify, new FriendNotifyContract(userID, connected), null);
             this.regularSender.PostMessage(msg, friends);
+        }
+
+        private List<string> GetOnlineGroupmates(string userID)
+        {
+            List<string> groupmates = this.groupManager == null ? new List<string>() : this.userManager.SelectOnlineUserFrom(this.groupManager.GetGroupmates(userID));
+            groupmates.Remove(userID);
+            return groupmates;
+        }
+
+        /// <summary>
+        /// 告知该用户的在线组友：该用户上线或下线。没有分组时不发。
+        /// </summary>
+        private void NotifyGroupmates(string userID, bool connected)
+        {
+            if (this.groupManager != null)
+            {
+                IMessage msg = this.plusContractHelper.CreateMessage<GroupMemberNotifyContract>(NetServerID, this.basicMessageTypeRoom.GroupMemberNotify, new GroupMemberNotifyContract(userID, connected), null);
+                this.regularSender.PostMessage(msg, this.GetOnlineGroupmates(userID));
+            }
         }
 
         /// <summary>
