@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using ContractSerialization;
 using MessageBuffering;
 using Messaging;
@@ -8,6 +11,13 @@ using Xunit;
 
 namespace Tests.ClientEngine
 {
+    internal class RecordingProcessor : MessageProcessing.IMessageProcessor
+    {
+        public BlockingCollection<NetworkMessage> Received = new BlockingCollection<NetworkMessage>();
+        public bool CanAccept(int messageType) { return true; }
+        public NetworkMessage Process(NetworkMessage message) { this.Received.Add(message); return null; }
+    }
+
     public class AssemblerAndWaiterTests
     {
         private static byte[] Bytes(int messageType, string text)
@@ -52,6 +62,35 @@ namespace Tests.ClientEngine
             Receive(assembler, data, 80, data.Length - 80);
             Assert.Equal("split", serializer.ReadBody<BroadcastContract>(assembler.TryReadMessage()).Message);
             Assert.Equal(0, assembler.GetBufferedCount());
+        }
+
+        [Fact]
+        public void AfterAReconnect_ThePartOfAMessageFromTheDroppedConnectionIsNotReadWithTheNext()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            TcpNetworking.TcpPassiveEngine engine = new TcpNetworking.TcpPassiveEngine();
+            engine.AutoReconnect = true;
+            RecordingProcessor processor = new RecordingProcessor();
+            ResponseWaiter waiter = new ResponseWaiter(1);
+            engine.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 1024, new EcxDVB22JNhPAZfqE8.ReceivedMessageDispatcher(engine, new[] { processor }, waiter), waiter);
+            ContractSerializer serializer = new ContractSerializer();
+            using (TcpClient dropped = listener.AcceptTcpClient())
+            {
+                dropped.GetStream().Write(Bytes(102, "lost"), 0, 30);
+            }
+            using (TcpClient again = listener.AcceptTcpClient())
+            {
+                foreach (string text in new[] { "two", "three" })
+                {
+                    again.GetStream().Write(Bytes(103, text), 0, Bytes(103, text).Length);
+                    NetworkMessage got;
+                    Assert.True(processor.Received.TryTake(out got, TimeSpan.FromSeconds(10)), "not received: " + text);
+                    Assert.Equal(text, serializer.ReadBody<BroadcastContract>(got).Message);
+                }
+                engine.Dispose();
+            }
+            listener.Stop();
         }
 
         [Fact]

@@ -79,18 +79,19 @@ namespace Tests.EndToEnd
         }
 
         [Fact]
-        public void FileToTheServer_ArrivesByteForByteAtThePathGivenAsTheComment()
+        public void FileToTheServer_ArrivesByteForByteInTheServersFolderUnderTheCommentsFileName()
         {
             int port;
             Harness.StartServer(out port);
             string dir = NewDirectory();
-            string savePath = Path.Combine(dir, "saved.bin");
+            string name = Guid.NewGuid() + ".bin";
+            string savePath = Path.GetFullPath(name);
             byte[] content = new byte[10000];
             new Random(1).NextBytes(content);
 
             using (PlainClient sender = new PlainClient(port, "sender"))
             {
-                sender.Send(PlainClient.FileRoom.BeginSendFile, new BeginSendFileContract("/home/sender/origin.bin", content.Length, DateTime.Now, savePath, "file1"), "");
+                sender.Send(PlainClient.FileRoom.BeginSendFile, new BeginSendFileContract("/home/sender/origin.bin", content.Length, DateTime.Now, Path.Combine(dir, name), "file1"), "");
                 IMessage reply = sender.Read();
                 Assert.Equal(PlainClient.FileRoom.RejectOrAcceptFile, reply.Header.MessageType);
                 RejectOrAcceptFileContract answer = PlainClient.Helper.ParseBody<RejectOrAcceptFileContract>(reply);
@@ -109,6 +110,8 @@ namespace Tests.EndToEnd
                 }
             }
             Assert.Equal(content, File.ReadAllBytes(savePath));
+            Assert.Empty(Directory.GetFiles(dir));
+            File.Delete(savePath);
             Directory.Delete(dir, true);
         }
 
@@ -135,12 +138,11 @@ namespace Tests.EndToEnd
         {
             int port;
             Harness.StartServer(out port);
-            string dir = NewDirectory();
-            string savePath = Path.Combine(dir, "saved.bin");
+            string savePath = Path.GetFullPath(Guid.NewGuid() + ".bin");
 
             using (PlainClient sender = new PlainClient(port, "sender"))
             {
-                sender.Send(PlainClient.FileRoom.BeginSendFile, new BeginSendFileContract("origin.bin", 6, DateTime.Now, savePath, "file4"), "");
+                sender.Send(PlainClient.FileRoom.BeginSendFile, new BeginSendFileContract("origin.bin", 6, DateTime.Now, Path.GetFileName(savePath), "file4"), "");
                 Assert.True(PlainClient.Helper.ParseBody<RejectOrAcceptFileContract>(sender.Read()).Agree);
                 sender.Send(PlainClient.FileRoom.FilePackageData, new FilePackageContract(new FilePackage("file4", new byte[] { 1, 2, 3 }, false)), "");
             }
@@ -148,8 +150,7 @@ namespace Tests.EndToEnd
             {
                 Thread.Sleep(100);
             }
-            Assert.Empty(Directory.GetFiles(dir));
-            Directory.Delete(dir, true);
+            Assert.False(File.Exists(savePath + ".temp") || File.Exists(savePath));
         }
 
         [Fact]

@@ -1,8 +1,20 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
 using ESBasic.Loggers;
+using ESBasic.Network;
 using ESFramework;
 using ESFramework.Core;
+using ESFramework.Engine.ContractStyle.Text;
+using ESFramework.Engine.Udp;
+using Factories;
+using ReceiveResults;
+using Readers;
 using Xunit;
 
 namespace Tests.Framework
@@ -55,8 +67,81 @@ namespace Tests.Framework
         public void Log(Exception ee, string location, ErrorLevel level) { this.Logged.Add(ee); }
     }
 
+    /// <summary>
+    /// Text messages run from "<" to ">"; every message reads as a header.
+    /// </summary>
+    internal class AngleTextHelper : ITextContractHelper
+    {
+        public string StartToken { get { return "<"; } }
+        public string EndToken { get { return ">"; } }
+        public IMessageHeader ParseMessageHeader(string msg) { return new FakeHeader(); }
+        public bool IsRightFormatMessage(string msg) { return msg.StartsWith("<"); }
+        public string GetStrFromStream(byte[] stream, int offset, int len) { return Encoding.UTF8.GetString(stream, offset, len); }
+        public byte[] GetBytesFromStr(string ss) { return Encoding.UTF8.GetBytes(ss); }
+        public TBody ParseBody<TBody>(IMessage msg) where TBody : class, new() { throw new NotSupportedException(); }
+        public IMessage CreateMessage<TBody>(IMessageHeader header, TBody body) where TBody : class { throw new NotSupportedException(); }
+    }
+
+    internal class QueuedUdpClient : IUdpClient
+    {
+        public Queue<KeyValuePair<IPEndPoint, byte[]>> Datagrams = new Queue<KeyValuePair<IPEndPoint, byte[]>>();
+        public void Send(byte[] rudeData, IPEndPoint endPoint, DatagramSendingType datagramSendingType) { }
+        public byte[] Receive(ref IPEndPoint remoteEP) { KeyValuePair<IPEndPoint, byte[]> datagram = this.Datagrams.Dequeue(); remoteEP = datagram.Key; return datagram.Value; }
+        public void Close() { }
+    }
+
     public class CoreTests
     {
+        private static ReceiveResult ReadWhenReady(IMessageReader reader)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                ReceiveResult result = reader.ReadMessage();
+                if (result != null)
+                {
+                    return result;
+                }
+                Thread.Sleep(50);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void TextTcpReader_ReadsTheNextMessageAfterOneTooLongForItsBuffer()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (TcpClient peer = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+            using (TcpClient accepted = listener.AcceptTcpClient())
+            {
+                IMessageReader reader = ContractFactory.CreateTcpReader(ContractFormatStyle.Text, accepted.GetStream(), new AngleTextHelper(), new AgileIPEndPoint((IPEndPoint)accepted.Client.RemoteEndPoint), 16, 0);
+                byte[] tooLong = Encoding.UTF8.GetBytes("<no end token...");
+                peer.GetStream().Write(tooLong, 0, tooLong.Length);
+                Assert.Equal(MessageInvalidType.MessageSizeOverflow, ReadWhenReady(reader).GetInvalidType());
+
+                byte[] next = Encoding.UTF8.GetBytes("<next>");
+                peer.GetStream().Write(next, 0, next.Length);
+                ReceiveResult result = ReadWhenReady(reader);
+                Assert.True(result.IsValid());
+                Assert.Equal("<next>", ((TextMessage)result.GetMessage()).Content);
+            }
+            listener.Stop();
+        }
+
+        [Fact]
+        public void UdpStreamReader_KeepsNoSessionAfterASendersDatagram()
+        {
+            ESPlus.Core.StreamPlusContractHelper helper = new ESPlus.Core.StreamPlusContractHelper();
+            QueuedUdpClient client = new QueuedUdpClient();
+            client.Datagrams.Enqueue(new KeyValuePair<IPEndPoint, byte[]>(new IPEndPoint(IPAddress.Loopback, 5001), helper.CreateMessage<object>("u1", 204, null, "_0", 1).ToStream()));
+            client.Datagrams.Enqueue(new KeyValuePair<IPEndPoint, byte[]>(new IPEndPoint(IPAddress.Loopback, 5002), helper.CreateMessage<object>("u2", 204, null, "_0", 2).ToStream()));
+            IMessageReader reader = ContractFactory.CreateUdpReader(ContractFormatStyle.Stream, client, helper, 1024, 0);
+
+            Assert.Equal("u1", reader.ReadMessage().GetMessage().Header.UserID);
+            Assert.Equal("u2", reader.ReadMessage().GetMessage().Header.UserID);
+            Assert.Empty((IDictionary)reader.GetType().GetField("sessions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reader));
+        }
+
         [Fact]
         public void MessagePipe_RefusingSpyGivesNullAndRaisesMessageForbidden()
         {

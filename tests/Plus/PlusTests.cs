@@ -23,6 +23,19 @@ namespace Tests.Plus
         public DateTime Time { get; set; }
     }
 
+    [Serializable]
+    public class DeserializationTracer
+    {
+        public static bool Built;
+        [System.Runtime.Serialization.OnDeserialized]
+        private void OnDeserialized(System.Runtime.Serialization.StreamingContext context) { Built = true; }
+    }
+
+    internal class DeletingResumedFileManager : EmptyResumedFileManager, IResumedFileManager
+    {
+        public new void Remove(ResumedFileItem resumedFileItem, bool deleteTempFile) { if (deleteTempFile) File.Delete(resumedFileItem.TempFilePath); }
+    }
+
     public class PlusTests
     {
         [Fact]
@@ -64,6 +77,16 @@ namespace Tests.Plus
 
             Assert.Equal("hello", got.Text);
             Assert.Equal(sent.TimeSended, got.TimeSended);
+        }
+
+        [Fact]
+        public void ContractHelper_BodyOfAnotherTypeIsNotBuiltForAContract()
+        {
+            StreamPlusContractHelper helper = new StreamPlusContractHelper();
+            byte[] body = ESBasic.Helpers.SerializeHelper.SerializeObject(new DeserializationTracer());
+
+            Assert.Null(helper.ParseBody<TextChatContract>(new StreamMessage(new StreamMessageHeader("u1", 201, body.Length, "u2", 0), body, 0, null)));
+            Assert.False(DeserializationTracer.Built);
         }
 
         private static IMessage Reparse(StreamPlusContractHelper helper, IMessage msg)
@@ -141,6 +164,27 @@ namespace Tests.Plus
             manager.CancelFileReceiving("f2", FileTransDisrupttedType.DestCancel);
             Assert.False(File.Exists(cancelled.LocalSaveFilePath));
             Assert.Equal(new[] { "a.txt" }, Array.ConvertAll(Directory.GetFiles(dir), Path.GetFileName));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void FileReceiverManager_DeclinedResumeReceivesTheFileFromTheStart()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            FileReceiverManager manager = new FileReceiverManager();
+            manager.ResumedFileManager = new DeletingResumedFileManager();
+            byte[] content = Encoding.UTF8.GetBytes("the whole file, sent again");
+            string oldTemp = Path.Combine(dir, "old.txt.temp");
+            File.WriteAllBytes(oldTemp, Encoding.UTF8.GetBytes("the wh"));
+            ResumedFileItem resumed = new ResumedFileItem("u1", "c.txt", content.Length, DateTime.Now, oldTemp, Path.Combine(dir, "old.txt"), 6);
+
+            TransmittingFileInfo info = new TransmittingFileInfo("f3", "c.txt", DateTime.Now, "_0", "u1", content.Length, false);
+            info.LocalSaveFilePath = Path.Combine(dir, "c.txt");
+            manager.ReadyToAcceptFile(info, resumed, false);
+            manager.HandleFilePackage("u1", new FilePackage("f3", content, true));
+            Assert.Equal(content, File.ReadAllBytes(info.LocalSaveFilePath));
+            Assert.Equal(new[] { "c.txt" }, Array.ConvertAll(Directory.GetFiles(dir), Path.GetFileName));
             Directory.Delete(dir, true);
         }
 

@@ -102,9 +102,10 @@ namespace TextProtocol
                 msg = this.messageBuffer.TryReadMessage();
             }
             // Reaching here with no message means the receive buffer filled without an end token.
-            // The message can never fit, so it is reported as oversized.
+            // The message can never fit, so its bytes are dropped and it is reported as oversized.
             if (msg == null)
             {        
+                this.messageBuffer.Reset();
                 return new ReceiveResult(this.remote, ESFramework.Core.MessageInvalidType.MessageSizeOverflow);
             }
             // The header is parsed before the token format is checked, so a message that fails
@@ -238,14 +239,16 @@ namespace UdpProtocol
                 return null;
             }
             // One session is kept per sending endpoint, so partial data from different senders
-            // never mixes. Sessions are only added here, never removed, so the dictionary grows
-            // with every distinct sender.
+            // never mixes.
             if (!this.sessions.ContainsKey(endPoint))
             {
                 this.sessions.Add(endPoint, new UdpSession(this.contractHelper, endPoint, this.appServerID, this.receiveBuffSize));
             }
-            // The session for this sender turns the datagram into a result.
-            return this.sessions[endPoint].ProcessDatagram(data);
+            // The session for this sender turns the datagram into a result. A datagram holds one
+            // whole message, so the session keeps nothing for the next one and is removed.
+            ReceiveResult result = this.sessions[endPoint].ProcessDatagram(data);
+            this.sessions.Remove(endPoint);
+            return result;
         }
     }
 

@@ -147,7 +147,7 @@ namespace FileSending
                         this.filePackageSender.SendPackage(this.destID, package, this.sendPriority);
 
                         //trigger progress event
-                        this.FileTransProgress(FileID, fileLength, sendedSize);
+                        this.FileTransProgress(FileID, sendedSize, fileLength);
 
                         if (this.sendingSpan > 0 && !this.mToInterrupt)//sleep a few ms.
                         {
@@ -164,7 +164,7 @@ namespace FileSending
                         this.filePackageSender.SendPackage(this.destID, package, this.sendPriority);
 
                         //trigger progress event
-                        this.FileTransProgress(FileID, fileLength, sendedSize);
+                        this.FileTransProgress(FileID, sendedSize, fileLength);
 
                         if (this.sendingSpan > 0 && !this.mToInterrupt)//sleep a few ms.
                         {
@@ -202,8 +202,8 @@ namespace FileSending
         /// </summary>
         public void CancelFileSending(FileTransDisrupttedType disruptType)
         {
-            this.mToInterrupt = true;
             this.disruptType = disruptType;
+            this.mToInterrupt = true;
         }
 
         static  CbFileTransCompleted defaultCompletedHandler;
@@ -218,7 +218,7 @@ namespace FileSending
         { }
 
         static CbFileSendedProgress defaultProgressHandler;
-        private static void OnFileTransProgress(string fileID, long totalSize, long sendedSize)
+        private static void OnFileTransProgress(string fileID, long sendedSize, long totalSize)
         { }
     }
 }

@@ -51,6 +51,14 @@ namespace Heartbeat
             }
         }
 
+        public void Stop()
+        {
+            if (this.heartBeatTimer != null)
+            {
+                this.heartBeatTimer.Dispose();
+            }
+        }
+
         /// <summary>
         /// Runs on a timer thread; before initialization the tick sends nothing.
         /// </summary>

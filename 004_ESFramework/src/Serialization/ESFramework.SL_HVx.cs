@@ -90,9 +90,8 @@ namespace Serialization
             }
             if (type.IsEnum)
             {
-                // Enums are always written as 4-byte ints, which assumes an int-sized underlying
-                // type.
-                return BitConverter.GetBytes((int)value);
+                // Enums are always written as 4-byte ints, whatever their underlying type.
+                return BitConverter.GetBytes(Convert.ToInt32(value));
             }
             throw new Exception(string.Format(StringCodec.FromBase64Unicode("TgBvAHQAIABTAHUAcABwAG8AcgB0ACAAdABoAGUAIABUAHkAcABlACAAewAwAH0AIAAhAA=="), type));
         }

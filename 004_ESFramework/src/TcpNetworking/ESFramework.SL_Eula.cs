@@ -26,6 +26,7 @@ namespace TcpNetworking
         private ContractSerializer contractSerializer = new ContractSerializer();
         private ManualResetEvent connectDone = new ManualResetEvent(initialState: false);
         private bool connected = false;
+        private object teardownLocker = new object();
         private bool autoReconnect = false;
         private int maxRetryCount = int.MaxValue;
         private DnsEndPoint endPoint;
@@ -84,7 +85,12 @@ namespace TcpNetworking
             SocketAsyncEventArgs socketAsyncEventArgs = new SocketAsyncEventArgs();
             socketAsyncEventArgs.RemoteEndPoint = endPoint;
             socketAsyncEventArgs.Completed += OnConnectCompleted;
-            socket.ConnectAsync(socketAsyncEventArgs);
+            // A connect that completes at once raises no Completed event, so its handler is called
+            // here.
+            if (!socket.ConnectAsync(socketAsyncEventArgs))
+            {
+                OnConnectCompleted(socket, socketAsyncEventArgs);
+            }
             // Blocks the caller until OnConnectCompleted signals, then resets the event so the
             // next connect attempt waits again instead of passing straight through.
             connectDone.WaitOne();
@@ -127,7 +133,10 @@ namespace TcpNetworking
                     SocketAsyncEventArgs socketAsyncEventArgs = new SocketAsyncEventArgs();
                     socketAsyncEventArgs.RemoteEndPoint = endPoint;
                     socketAsyncEventArgs.Completed += OnConnectCompleted;
-                    socket.ConnectAsync(socketAsyncEventArgs);
+                    if (!socket.ConnectAsync(socketAsyncEventArgs))
+                    {
+                        OnConnectCompleted(socket, socketAsyncEventArgs);
+                    }
                     connectDone.WaitOne();
                     connectDone.Reset();
                     if (connected)
@@ -168,10 +177,15 @@ namespace TcpNetworking
                     SocketAsyncEventArgs socketAsyncEventArgs = new SocketAsyncEventArgs();
                     socketAsyncEventArgs.RemoteEndPoint = endPoint;
                     // Receives land directly in the assembler's buffer, starting at offset zero on
-                    // a fresh connection.
+                    // a fresh connection; the part of a message left from a dropped connection is
+                    // dropped with it.
+                    messageAssembler.SetBufferedCount(0);
                     socketAsyncEventArgs.SetBuffer(messageAssembler.GetBuffer(), 0, messageAssembler.GetBuffer().Length);
                     socketAsyncEventArgs.Completed += OnReceiveCompleted;
-                    socket.ReceiveAsync(socketAsyncEventArgs);
+                    if (!socket.ReceiveAsync(socketAsyncEventArgs))
+                    {
+                        OnReceiveCompleted(socket, socketAsyncEventArgs);
+                    }
                 }
                 else
                 {
@@ -189,7 +203,10 @@ namespace TcpNetworking
             // same way as a socket error.
             if (args.SocketError != SocketError.Success || args.BytesTransferred == 0)
             {
-                connected = false;
+                if (!TakeDownOnce(sender))
+                {
+                    return;
+                }
                 socket.Close();
                 socket.Dispose();
                 if (ConnectionInterrupted != null)
@@ -227,7 +244,12 @@ namespace TcpNetworking
             // partial message. Example: with a 4096-byte buffer and 100 bytes left over, the
             // receive uses offset 100 and count 3996.
             args.SetBuffer(messageAssembler.GetBuffer(), messageAssembler.GetBufferedCount(), messageAssembler.GetBuffer().Length - messageAssembler.GetBufferedCount());
-            socket.ReceiveAsync(args);
+            // A receive that completes at once raises no Completed event, so its handler is called
+            // here.
+            if (!socket.ReceiveAsync(args))
+            {
+                OnReceiveCompleted(socket, args);
+            }
         }
         public void SendMessage(NetworkMessage message)
         {
@@ -271,13 +293,33 @@ namespace TcpNetworking
                 }
             }
         }
+        /// <summary>
+        /// A failed send and a failed receive of the same socket can be seen at once on two
+        /// threads; only the first failure seen on the current socket marks it lost and goes on to
+        /// tear it down and reconnect.
+        /// </summary>
+        private bool TakeDownOnce(object failedSocket)
+        {
+            lock (teardownLocker)
+            {
+                if (failedSocket != socket || !connected)
+                {
+                    return false;
+                }
+                connected = false;
+                return true;
+            }
+        }
         private void OnSendCompleted(object sender, SocketAsyncEventArgs args)
         {
             // A failed send is treated as a lost connection, with the same teardown and reconnect
             // steps as a failed receive.
             if (args.SocketError != SocketError.Success)
             {
-                connected = false;
+                if (!TakeDownOnce(sender))
+                {
+                    return;
+                }
                 socket.Close();
                 socket.Dispose();
                 if (ConnectionInterrupted != null)

@@ -14,13 +14,5 @@ namespace ESBasic.Helpers
                 return stream.ToArray();
             }
         }
-
-        public static object DeserializeBytes(byte[] buff, int offset, int count)
-        {
-            using (MemoryStream stream = new MemoryStream(buff, offset, count))
-            {
-                return new BinaryFormatter().Deserialize(stream);
-            }
-        }
     }
 }

@@ -81,7 +81,7 @@ namespace ESPlus.FileTransceiver
             this.receivingFileInfoDict.Add(fileInfo.FileID, fileInfo);
 
             IFileReceiver fileReceiver = null;
-            if (resumedFileItem == null) //正常的接受
+            if (resumedFileItem == null || !agreeResume) //正常的接受（未同意续传则从头接收）
             {
                 fileReceiver = new FileReceiver(fileInfo.FileID, fileInfo.LocalSaveFilePath, fileInfo.FileSize, this.tempFileExtendName);
             }

@@ -128,7 +128,7 @@ namespace ESPlus.Serialization
 
         private static byte[] PrimitiveToBytes(Type type, object value)
         {
-            if (type.IsEnum) return BitConverter.GetBytes((int)value);
+            if (type.IsEnum) return BitConverter.GetBytes(Convert.ToInt32(value));
             if (type == typeof(int)) return BitConverter.GetBytes((int)value);
             if (type == typeof(uint)) return BitConverter.GetBytes((uint)value);
             if (type == typeof(short)) return BitConverter.GetBytes((short)value);

@@ -123,6 +123,12 @@ namespace ESPlus.FileTransceiver.Widgets
         /// </summary>
         private void m_fileReceiverManager_FileReceivingPercent(string fileID, long partialFileLength, long fileTotalLength)
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new CbFileSendedProgress(this.m_fileReceiverManager_FileReceivingPercent), fileID, partialFileLength, fileTotalLength);
+                return;
+            }
+
             if (!this.JudgeIsMyself(fileID))
             {
                 return;
@@ -149,6 +155,7 @@ namespace ESPlus.FileTransceiver.Widgets
             if (item != null)
             {
                 this.m_pnl.Controls.Remove(item);
+                item.Dispose();
                 this.FileTransDisruptted(fileInfo.FileName,fileInfo.IsSending,disrupttedType);
             }
 
@@ -170,6 +177,7 @@ namespace ESPlus.FileTransceiver.Widgets
             if (item != null)
             {
                 this.m_pnl.Controls.Remove(item);
+                item.Dispose();
                 this.FileTransCompleted(fileInfo.FileName,fileInfo.IsSending);
             }
         }
@@ -180,6 +188,12 @@ namespace ESPlus.FileTransceiver.Widgets
         /// </summary>
         private void m_fileSenderManager_FileSendedProgress(string fileID, long partialFileLength, long fileTotalLength)
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new CbFileSendedProgress(this.m_fileSenderManager_FileSendedProgress), fileID, partialFileLength, fileTotalLength);
+                return;
+            }
+
             if (!this.JudgeIsMyself(fileID))
             {
                 return;
@@ -209,6 +223,7 @@ namespace ESPlus.FileTransceiver.Widgets
             if (item != null)
             {
                 this.m_pnl.Controls.Remove(item);
+                item.Dispose();
                 this.FileTransDisruptted(fileInfo.FileName,fileInfo.IsSending,disrupttedType);
             }
         }
@@ -229,6 +244,7 @@ namespace ESPlus.FileTransceiver.Widgets
             if (item != null)
             {
                 this.m_pnl.Controls.Remove(item);
+                item.Dispose();
                 this.FileTransCompleted(fileInfo.FileName,fileInfo.IsSending);
             }
 

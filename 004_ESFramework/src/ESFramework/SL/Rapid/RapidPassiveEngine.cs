@@ -194,6 +194,8 @@ namespace ESFramework.SL.Rapid
             // Does nothing if Initialize has never been called.
             if (tcpEngine == null)
                 return;
+            if (heartBeatSender != null)
+                heartBeatSender.Stop();
             tcpEngine.Dispose();
         }
     }

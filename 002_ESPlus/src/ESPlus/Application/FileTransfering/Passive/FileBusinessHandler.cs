@@ -13,7 +13,7 @@ namespace ESPlus.Application.FileTransfering.Passive
             {
                 return resumedFileItem.LocalFileSavePath;
             }
-            return comment;
+            return System.IO.Path.GetFileName(comment); //发送方指定的文件名，存于当前目录
         }
 
         /// <summary>

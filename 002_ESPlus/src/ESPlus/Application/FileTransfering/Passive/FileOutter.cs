@@ -191,7 +191,7 @@ namespace ESPlus.Application.FileTransfering.Passive
         /// </summary>
         public TransmittingFileInfo GetFileInfo(string fileID)
         {
-            return this.fileSenderManager.GetFileInfo(fileID);
+            return this.fileSenderManager.GetFileInfo(fileID) ?? this.fileReceiverManager.GetFileInfo(fileID);
         }
         #endregion
         /// <summary>
