@@ -73,7 +73,7 @@ namespace Tests.ClientEngine
             engine.AutoReconnect = true;
             RecordingProcessor processor = new RecordingProcessor();
             ResponseWaiter waiter = new ResponseWaiter(1);
-            engine.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 1024, new EcxDVB22JNhPAZfqE8.ReceivedMessageDispatcher(engine, new[] { processor }, waiter), waiter);
+            engine.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 1024, new MessageDispatch.ReceivedMessageDispatcher(engine, new[] { processor }, waiter), waiter);
             ContractSerializer serializer = new ContractSerializer();
             using (TcpClient dropped = listener.AcceptTcpClient())
             {

@@ -9,7 +9,7 @@ namespace BroadcastDispatch
     internal class BroadcastDispatcher
     {
         private List<KeyTracking.IKeyTracker> messageTypeRooms = new List<KeyTracking.IKeyTracker>();
-        private EcxDVB22JNhPAZfqE8.ReceivedMessageDispatcher distributor = null;
+        private MessageDispatch.ReceivedMessageDispatcher distributor = null;
         private List<int> broadcastKeys = new List<int>();
 
         public BroadcastDispatcher()
@@ -18,7 +18,7 @@ namespace BroadcastDispatch
 
         /// <param name="messageTypeRooms">Message type rooms whose keys are dispatched.</param>
         /// <param name="processer">Distributor that receives the push keys.</param>
-        public BroadcastDispatcher(IEnumerable<KeyTracking.IKeyTracker> messageTypeRooms, EcxDVB22JNhPAZfqE8.ReceivedMessageDispatcher processer)
+        public BroadcastDispatcher(IEnumerable<KeyTracking.IKeyTracker> messageTypeRooms, MessageDispatch.ReceivedMessageDispatcher processer)
         {
             // Copies the rooms into a new list, so later changes to the caller's sequence are not
             // seen here.

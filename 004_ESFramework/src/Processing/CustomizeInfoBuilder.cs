@@ -6,7 +6,7 @@ using ESFramework.SL.Application.CustomizeInfo;
 
 namespace Processing
 {
-    using Common2;
+    using Common;
     using Messaging;
     using MessageProcessing;
     using ContractSerialization;

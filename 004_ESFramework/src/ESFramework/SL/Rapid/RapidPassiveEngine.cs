@@ -147,7 +147,7 @@ namespace ESFramework.SL.Rapid
             tcpEngine.AutoReconnect = true;
             TcpNetworking.TcpPassiveEngine engine = tcpEngine;
             // The custom-information builder is listed ahead of the basic router.
-            EcxDVB22JNhPAZfqE8.ReceivedMessageDispatcher distributor = new EcxDVB22JNhPAZfqE8.ReceivedMessageDispatcher(engine, new MessageProcessing.IMessageProcessor[]
+            MessageDispatch.ReceivedMessageDispatcher distributor = new MessageDispatch.ReceivedMessageDispatcher(engine, new MessageProcessing.IMessageProcessor[]
 			{
 				customizeBuilder,
 				basicRouter

@@ -1,4 +1,4 @@
-namespace Common2
+namespace Common
 {
     /// <summary>
     /// 常量类

@@ -6,7 +6,7 @@ using MessageProcessing;
 using RequestTracking;
 using TcpNetworking;
 
-namespace EcxDVB22JNhPAZfqE8
+namespace MessageDispatch
 {
     /// <summary>
     /// 基础信息/消息中心

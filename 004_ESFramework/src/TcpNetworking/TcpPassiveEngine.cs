@@ -6,7 +6,7 @@ using ESFramework.SL.Application.Basic;
 using ESFramework.SL.Core;
 using ContractSerialization;
 using MessageBuffering;
-using EcxDVB22JNhPAZfqE8;
+using MessageDispatch;
 using Messaging;
 using RequestTracking;
 
