@@ -30,7 +30,7 @@ namespace Tests.ClientEngine
             Buffer.BlockCopy(start, 0, expected, 0, start.Length);
             Assert.Equal(expected, buffer);
 
-            StreamMessageHeader header = new ContractSerializer().ay(buffer, 0);
+            StreamMessageHeader header = new ContractSerializer().ParseHeader(buffer, 0);
             Assert.Equal(new object[] { "ab", "", 116, 7, 5 }, new object[] { header.UserID, header.DestUserID, header.MessageType, header.MessageID, header.MessageBodyLength });
         }
 

@@ -25,7 +25,7 @@ namespace ContractSerialization
         /// <summary>
         /// 消息头长度
         /// </summary>
-        public int K85jG1OjO()
+        public int GetHeaderLength()
         {
             return StreamMessageHeader.Length;
         }
@@ -33,7 +33,7 @@ namespace ContractSerialization
         /// <summary>
         /// 解析消息头
         /// </summary>
-        public StreamMessageHeader ay(byte[] buffer, int offset)
+        public StreamMessageHeader ParseHeader(byte[] buffer, int offset)
         {
             return new StreamMessageHeader(buffer, offset);
         }

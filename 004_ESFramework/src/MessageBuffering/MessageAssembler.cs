@@ -42,29 +42,29 @@ namespace MessageBuffering
         public NetworkMessage TryReadMessage()
         {
             // Not even a full header has arrived yet, so the buffered bytes stay as they are.
-            if (bufferedCount < contractSerializer.K85jG1OjO())
+            if (bufferedCount < contractSerializer.GetHeaderLength())
             {
                 return null;
             }
 
-            var header = this.contractSerializer.ay(buffer, 0);
+            var header = this.contractSerializer.ParseHeader(buffer, 0);
             byte[] body = null;
 
             if (header.MessageBodyLength > 0)
             {
                 // The body is not complete yet; nothing is consumed and the header is parsed again
                 // on the next call.
-                if (header.MessageBodyLength > bufferedCount - contractSerializer.K85jG1OjO())
+                if (header.MessageBodyLength > bufferedCount - contractSerializer.GetHeaderLength())
                 {
                     return null;
                 }
 
                 body = new byte[header.MessageBodyLength];
-                System.Buffer.BlockCopy(buffer, contractSerializer.K85jG1OjO(), body, 0, header.MessageBodyLength);
+                System.Buffer.BlockCopy(buffer, contractSerializer.GetHeaderLength(), body, 0, header.MessageBodyLength);
             }
 
             // Example: with a 20-byte header and a 30-byte body, 50 bytes are consumed.
-            int messageLength = contractSerializer.K85jG1OjO() + header.MessageBodyLength;
+            int messageLength = contractSerializer.GetHeaderLength() + header.MessageBodyLength;
 
             // Moves any bytes past this message to the start so the next message begins at offset
             // 0.
