@@ -36,12 +36,12 @@ namespace MessageDispatch
         /// <summary>
         /// 注册交给响应等待器处理的消息类型
         /// </summary>
-        public void RegisterHandledTypes(System.Collections.Generic.IEnumerable<int> t)
+        public void RegisterHandledTypes(System.Collections.Generic.IEnumerable<int> messageTypes)
         {
-            foreach (var t1 in t)
+            foreach (var messageType in messageTypes)
             {
                 // Dictionary.Add throws ArgumentException if the same type is registered twice.
-                _handledTypes.Add(t1, t1);
+                _handledTypes.Add(messageType, messageType);
             }
         }
 
@@ -54,17 +54,17 @@ namespace MessageDispatch
         private IList<IMessageProcessor> _processers = new List<IMessageProcessor>();
         private ResponseWaiter _responseManager = null;
 
-        internal NetworkMessage Dispatch(NetworkMessage t)
+        internal NetworkMessage Dispatch(NetworkMessage message)
         {
             // Registered types go straight to the response waiter on the calling thread; every
             // other message is queued for the worker thread.
-            if (_handledTypes.ContainsKey(t.GetHeader().MessageType))
+            if (_handledTypes.ContainsKey(message.GetHeader().MessageType))
             {
-                _responseManager.Register(t);
+                _responseManager.Register(message);
                 return null;
             }
             lock (_queueLock) {
-                _queue.Enqueue(t);
+                _queue.Enqueue(message);
             }
             // Always returns null; any reply is sent later by the worker.
             return null;
@@ -78,22 +78,22 @@ namespace MessageDispatch
         /// <summary>
         /// 处理消息
         /// </summary>
-        private NetworkMessage ProcessMessage(NetworkMessage t)
+        private NetworkMessage ProcessMessage(NetworkMessage message)
         {
             try
             {
-                foreach (var t1 in _processers)
+                foreach (var processer in _processers)
                 {
                     // The first processor that accepts the type handles it, in the order passed to
                     // the constructor.
-                    if (t1.CanAccept(t.GetHeader().MessageType))
+                    if (processer.CanAccept(message.GetHeader().MessageType))
                     {
-                        return t1.Process(t);
+                        return processer.Process(message);
                     }
                 }
                 if (Error != null)
                 {
-                    Error(new System.Exception(string.Format(StringCodec.FromBase64Unicode("QwBhAG4AJwB0ACAAZgBpAG4AZAAgAE0AZQBzAHMAYQBnAGUAIABQAHIAbwBjAGUAcwBzAGUAcgAgAGYAbwByACAATQBlAHMAcwBhAGcAZQBUAHkAcABlACAAWwB7ADAAfQBdAC4A"), t.GetHeader().MessageType)));
+                    Error(new System.Exception(string.Format(StringCodec.FromBase64Unicode("QwBhAG4AJwB0ACAAZgBpAG4AZAAgAE0AZQBzAHMAYQBnAGUAIABQAHIAbwBjAGUAcwBzAGUAcgAgAGYAbwByACAATQBlAHMAcwBhAGcAZQBUAHkAcABlACAAWwB7ADAAfQBdAC4A"), message.GetHeader().MessageType)));
                 }
                 return null;
             }
@@ -103,14 +103,14 @@ namespace MessageDispatch
                 // loop keeps running.
                 if (Error != null)
                 {
-                    Error(new Exception(string.Format(StringCodec.FromBase64Unicode("RQByAHIAbwByACAAbwBjAGMAdQByAHIAZQBkACAAdwBoAGUAbgAgAHAAcgBvAGMAZQBzAHMAaQBuAGcAIABNAGUAcwBzAGEAZwBlAFQAeQBwAGUAIABbAHsAMAB9AF0ALgA="), t.GetHeader().MessageType), ex));
+                    Error(new Exception(string.Format(StringCodec.FromBase64Unicode("RQByAHIAbwByACAAbwBjAGMAdQByAHIAZQBkACAAdwBoAGUAbgAgAHAAcgBvAGMAZQBzAHMAaQBuAGcAIABNAGUAcwBzAGEAZwBlAFQAeQBwAGUAIABbAHsAMAB9AF0ALgA="), message.GetHeader().MessageType), ex));
                 }
                 return null;
             }
         }
 
 
-        public bool CanHandle(int t)
+        public bool CanHandle(int messageType)
         {
             return true;
         }
@@ -118,7 +118,7 @@ namespace MessageDispatch
         /// <summary>
         /// 观察并处理队列中的推送信息
         /// </summary>
-        private void ProcessQueue(object t)
+        private void ProcessQueue(object state)
         {
             while (true)
             {

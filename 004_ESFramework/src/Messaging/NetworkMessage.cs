@@ -34,18 +34,18 @@ namespace Messaging
         /// <summary>
         /// 替换原始消息体
         /// </summary>
-        public void SetBody(byte[] stream2PropertyReceivedProtocal)
+        public void SetBody(byte[] body)
         {
-            this._body = stream2PropertyReceivedProtocal;
+            this._body = body;
         }
 
         public int GetBodyOffset()
         {
             return this._bodyOffset;
         }
-        public void SetBodyOffset(int t)
+        public void SetBodyOffset(int offset)
         {
-            this._bodyOffset = t;
+            this._bodyOffset = offset;
         }
 
         /// <summary>

@@ -47,9 +47,9 @@ namespace Outbound
         /// <summary>
         /// 应用情景配置器
         /// </summary>
-        public void SetMessageTypes(CustomizeInfoMessageTypeRoom _castInfo)
+        public void SetMessageTypes(CustomizeInfoMessageTypeRoom messageTypes)
         {
-            this._configurator = _castInfo;
+            this._configurator = messageTypes;
         }
         /// <summary>
         /// 注册序列化器

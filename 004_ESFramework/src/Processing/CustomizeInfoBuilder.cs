@@ -34,9 +34,9 @@ namespace Processing
 
         public CustomizeInfoBuilder() { }
 
-        public void SetSerializer(ContractSerializer t)
+        public void SetSerializer(ContractSerializer serializer)
         {
-            serializer = t;
+            this.serializer = serializer;
         }
 
         /// <summary>
@@ -50,9 +50,9 @@ namespace Processing
         /// <summary>
         /// 句柄信息
         /// </summary>
-        public void SetMessageTypes(CustomizeInfoMessageTypeRoom _castInfo)
+        public void SetMessageTypes(CustomizeInfoMessageTypeRoom messageTypes)
         {
-            this._myType = _castInfo;
+            this._myType = messageTypes;
         }
 
         /// <summary>
@@ -147,8 +147,8 @@ namespace Processing
             else if (_input.GetHeader().MessageType == this._myType.Request)
             {
                 //构建响应体
-                var ackHeader = serializer.CreateReplyHeader(_input.GetHeader());
-                ackHeader.MessageType = this._myType.Response;
+                var responseHeader = serializer.CreateReplyHeader(_input.GetHeader());
+                responseHeader.MessageType = this._myType.Response;
 
                 var info = serializer.ReadBody<BinaryInformationContract>(_input);
                 byte[] res = null;
@@ -169,7 +169,7 @@ namespace Processing
                 // The response is returned rather than sent here; the dispatcher sends any
                 // non-null result back through the engine.
                 BinaryInformationContract resInfo = new BinaryInformationContract(res);
-                return serializer.CreateFromHeader<BinaryInformationContract>(ackHeader, resInfo);
+                return serializer.CreateFromHeader<BinaryInformationContract>(responseHeader, resInfo);
             }
             else
             {

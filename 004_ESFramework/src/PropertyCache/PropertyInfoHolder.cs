@@ -13,9 +13,9 @@ namespace PropertyCache
         {
         }
 
-        public PropertyInfoHolder(PropertyInfo[] ary)
+        public PropertyInfoHolder(PropertyInfo[] infos)
         {
-            propertyInfos = ary;
+            propertyInfos = infos;
         }
 
         public PropertyInfo[] GetPropertyInfos()

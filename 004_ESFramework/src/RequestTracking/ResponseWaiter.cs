@@ -60,20 +60,20 @@ namespace RequestTracking
         /// </summary>
         public NetworkMessage WaitResponse(int messageType, int messageID)
         {
-            int num = 10;
-            int num2 = timeoutSeconds * 1000 / num;
+            int pollSpanInMSecs = 10;
+            int pollsLeft = timeoutSeconds * 1000 / pollSpanInMSecs;
             // A timeout of zero or less means the caller waits for as long as int.MaxValue polls
             // allow.
             if (timeoutSeconds <= 0)
             {
-                num2 = int.MaxValue;
+                pollsLeft = int.MaxValue;
             }
-            while (num2-- > 0)
+            while (pollsLeft-- > 0)
             {
                 NetworkMessage response = TakeResponse(messageType, messageID);
                 if (response == null)
                 {
-                    System.Threading.Thread.Sleep(num);
+                    System.Threading.Thread.Sleep(pollSpanInMSecs);
                 }
                 else
                 {

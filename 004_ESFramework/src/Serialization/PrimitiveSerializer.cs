@@ -10,7 +10,7 @@ namespace Serialization
     {
         public static bool IsPrimitiveType(Type type)
         {
-            if (type == typeof(int) || type == typeof(uint) || type == typeof(double) || type == typeof(short) || type == typeof(ushort) || type == typeof(decimal) || type == typeof(long) || type == typeof(ulong) || type == (typeof(float))
+            if (type == typeof(int) || type == typeof(uint) || type == typeof(double) || type == typeof(short) || type == typeof(ushort) || type == typeof(decimal) || type == typeof(long) || type == typeof(ulong) || type == typeof(float)
                 || type == typeof(byte) || type == typeof(sbyte) || type == typeof(char) || type == typeof(bool) || type == typeof(DateTime) || type.IsEnum)
             {
                 return true;
@@ -44,7 +44,7 @@ namespace Serialization
             {
                 // Decimal is stored as a double in 8 bytes, so precision beyond double's range is
                 // lost when it is read back.
-                return BitConverter.GetBytes((double)((decimal)value));
+                return BitConverter.GetBytes((double)(decimal)value);
             }
             if (type == typeof(long))
             {
@@ -175,7 +175,7 @@ namespace Serialization
                 offset++;
                 return sbyteValue;
             }
-            if (type == (typeof(char)))
+            if (type == typeof(char))
             {
                 char charValue = BitConverter.ToChar(buffer, offset);
                 offset += 2;

@@ -126,7 +126,7 @@ namespace TcpNetworking
                 {
                     ConnectionRebuildStart.Invoke();
                 }
-                int num = 0;
+                int attempts = 0;
                 do
                 {
                     socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -147,15 +147,15 @@ namespace TcpNetworking
                         }
                         break;
                     }
-                    num++;
+                    attempts++;
                     // No sleep after the last attempt, so failure is reported without an extra
                     // interval of delay.
-                    if (num < retryCount)
+                    if (attempts < retryCount)
                     {
                         Thread.Sleep(retryInterval);
                     }
                 }
-                while (num < retryCount);
+                while (attempts < retryCount);
                 // Failure is raised only once, after every attempt has been used up.
                 if (!connected && ConnectionRebuildFailure != null)
                 {
@@ -234,8 +234,8 @@ namespace TcpNetworking
                 {
                     SocketAsyncEventArgs socketAsyncEventArgs = new SocketAsyncEventArgs();
                     socketAsyncEventArgs.RemoteEndPoint = endPoint;
-                    byte[] array = response.ToBytes();
-                    socketAsyncEventArgs.SetBuffer(array, 0, array.Length);
+                    byte[] data = response.ToBytes();
+                    socketAsyncEventArgs.SetBuffer(data, 0, data.Length);
                     socket.SendAsync(socketAsyncEventArgs);
                 }
                 message = messageAssembler.TryReadMessage();
@@ -257,15 +257,15 @@ namespace TcpNetworking
             {
                 SocketAsyncEventArgs socketAsyncEventArgs = new SocketAsyncEventArgs();
                 socketAsyncEventArgs.Completed += OnSendCompleted;
-                byte[] array = message.ToBytes();
-                socketAsyncEventArgs.SetBuffer(array, 0, array.Length);
+                byte[] data = message.ToBytes();
+                socketAsyncEventArgs.SetBuffer(data, 0, data.Length);
                 socket.SendAsync(socketAsyncEventArgs);
             }
-            catch (Exception value)
+            catch (Exception ex)
             {
                 if (ExceptionOccurred != null)
                 {
-                    ExceptionOccurred.Invoke(value);
+                    ExceptionOccurred.Invoke(ex);
                 }
             }
         }
@@ -285,11 +285,11 @@ namespace TcpNetworking
                 socketAsyncEventArgs.SetBuffer(data, 0, data.Length);
                 socket.SendAsync(socketAsyncEventArgs);
             }
-            catch (Exception value)
+            catch (Exception ex)
             {
                 if (ExceptionOccurred != null)
                 {
-                    ExceptionOccurred.Invoke(value);
+                    ExceptionOccurred.Invoke(ex);
                 }
             }
         }

@@ -145,9 +145,8 @@ namespace ESFramework.SL.Rapid
             basicRouter.SetTcpEngine(tcpEngine);
             // Automatic reconnect is turned on before connecting.
             tcpEngine.AutoReconnect = true;
-            TcpNetworking.TcpPassiveEngine engine = tcpEngine;
             // The custom-information builder is listed ahead of the basic router.
-            MessageDispatch.ReceivedMessageDispatcher distributor = new MessageDispatch.ReceivedMessageDispatcher(engine, new MessageProcessing.IMessageProcessor[]
+            MessageDispatch.ReceivedMessageDispatcher distributor = new MessageDispatch.ReceivedMessageDispatcher(tcpEngine, new MessageProcessing.IMessageProcessor[]
 			{
 				customizeBuilder,
 				basicRouter
