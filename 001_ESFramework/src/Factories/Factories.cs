@@ -69,11 +69,11 @@ namespace TextProtocol
 
             // The receive buffer size also caps the size of one whole text message, start and end
             // tokens included.
-            StreamTokenReading.StreamTokenReader proxy = new StreamTokenReading.StreamTokenReader(this.stream, this.receiveBuffSize, this.contractHelper.StartToken, this.contractHelper.EndToken, this.contractHelper);
+            StreamTokenReading.StreamTokenReader tokenReader = new StreamTokenReading.StreamTokenReader(this.stream, this.receiveBuffSize, this.contractHelper.StartToken, this.contractHelper.EndToken, this.contractHelper);
 
             // Passes a null user address to the buffer; this reader keeps its own remote address
             // for the results it returns.
-            this.messageBuffer = new TextStreamBuffer(proxy, null);
+            this.messageBuffer = new TextStreamBuffer(tokenReader, null);
                  
         }
 
@@ -267,7 +267,7 @@ namespace Buffers
     {
         private SortedArray<uint, byte[]> packages = new SortedArray<uint, byte[]>();
 
-        public void Add2(uint pkgNum, byte[] msgStream)
+        public void Add(uint pkgNum, byte[] msgStream)
         {
             this.packages.Add(pkgNum, msgStream);
         }
@@ -328,9 +328,9 @@ namespace StreamParsing
         /// The buffer size is fixed by the token reader at creation, and every reallocation in
         /// TryReadMessage uses that same size.
         /// </summary>
-        public TextStreamBuffer(StreamTokenReading.StreamTokenReader para, IUserAddress address) : base(para.GetStream(), address)
+        public TextStreamBuffer(StreamTokenReading.StreamTokenReader tokenReader, IUserAddress address) : base(tokenReader.GetStream(), address)
         {           
-            tokenReader = para;
+            this.tokenReader = tokenReader;
             this.buffer = new byte[this.tokenReader.GetBufferSize() ];                   
             
         }
@@ -398,9 +398,9 @@ namespace StreamParsing
             // the old array is kept and only the offset drops to zero.
             if (this.offset != wholeMsgLen)
             {
-                byte[] buff2 = this.GetBuffer();
+                byte[] oldBuffer = this.GetBuffer();
                 this.buffer = new byte[tokenReader.GetBufferSize()];
-                Buffer.BlockCopy(buff2, wholeMsgLen, this.GetBuffer(), 0, this.offset - wholeMsgLen);
+                Buffer.BlockCopy(oldBuffer, wholeMsgLen, this.GetBuffer(), 0, this.offset - wholeMsgLen);
             }
             // Example: offset 120 with a 90-byte message leaves offset 30, and those 30 bytes now
             // start at index 0.
@@ -1247,15 +1247,15 @@ namespace ESFramework.Engine.Udp.Enhanced
         /// <summary>
         /// 用于通过增强UDPClient发送的可丢弃数据包
         /// </summary>
-        CanBeDiscardedData = (byte)0,
-        Data = (byte)1,       
-        DataAck = (byte)2,   
+        CanBeDiscardedData = 0,
+        Data = 1,       
+        DataAck = 2,   
         /// <summary>
         /// 数据包缺失
         /// </summary>
-        RequestMissed = (byte)3,      
-        Ping = (byte)4,
-        PingAck = (byte)5
+        RequestMissed = 3,      
+        Ping = 4,
+        PingAck = 5
     }
 
     public interface IEnhancedUdpClient : IUdpClient

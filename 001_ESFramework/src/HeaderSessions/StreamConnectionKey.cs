@@ -5,7 +5,7 @@ namespace HeaderSessions
 {
 	internal sealed class StreamConnectionKey : Sessions.MessageBufferBase
 	{
-		public StreamConnectionKey(NetworkStream net_Stream, IUserAddress address, int headerLength) : base(net_Stream, address)
+		public StreamConnectionKey(NetworkStream stream, IUserAddress address, int headerLength) : base(stream, address)
 		{
 			this.headerBuffer = new byte[headerLength];
 		}

@@ -5,10 +5,10 @@ namespace Messages
 {
 	internal class CachedMessage
 	{
-		public CachedMessage(string _key, IMessage res, DateTime time)
+		public CachedMessage(string key, IMessage message, DateTime time)
 		{
-			this.key = _key;
-			this.message = res;
+			this.key = key;
+			this.message = message;
 			this.time = time;
 		}
 
@@ -17,9 +17,9 @@ namespace Messages
 			return this.message;
 		}
 
-		public void SetMessage(IMessage ar)
+		public void SetMessage(IMessage message)
 		{
-			this.message = ar;
+			this.message = message;
 		}
 
 		public DateTime GetTime()
@@ -27,9 +27,9 @@ namespace Messages
 			return this.time;
 		}
 
-		public void SetTime(DateTime ar)
+		public void SetTime(DateTime time)
 		{
-			this.time = ar;
+			this.time = time;
 		}
 
 		public string GetKey()
@@ -37,9 +37,9 @@ namespace Messages
 			return this.key;
 		}
 
-		public void SetKey(string ar)
+		public void SetKey(string key)
 		{
-			this.key = ar;
+			this.key = key;
 		}
 
 		private IMessage message;

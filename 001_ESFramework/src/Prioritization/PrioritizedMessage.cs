@@ -20,9 +20,9 @@ namespace Prioritization
 			return this.message;
 		}
 
-		public void SetMessage(IMessage ar)
+		public void SetMessage(IMessage message)
 		{
-			this.message = ar;
+			this.message = message;
 		}
 
 		public int PriorityLevel

@@ -17,7 +17,7 @@ namespace TcpReceivers
 
 		public ReceiveResults.ReceiveResult ReadMessage()
 		{
-			byte[] buffer = NetHelper.ReceiveData(this.stream, (int)this.contractHelper.MessageHeaderLength);
+			byte[] buffer = NetHelper.ReceiveData(this.stream, this.contractHelper.MessageHeaderLength);
 			IStreamMessageHeader streamMessageHeader = this.contractHelper.ParseMessageHeader(buffer, 0);
 			if (streamMessageHeader.MessageBodyLength + this.contractHelper.MessageHeaderLength > this.maxMessageSize)
 			{
@@ -26,7 +26,7 @@ namespace TcpReceivers
 			byte[] body = null;
 			if (streamMessageHeader.MessageBodyLength > 0)
 			{
-				body = NetHelper.ReceiveData(this.stream, (int)streamMessageHeader.MessageBodyLength);
+				body = NetHelper.ReceiveData(this.stream, streamMessageHeader.MessageBodyLength);
 			}
 			IMessage msg = new StreamMessage(streamMessageHeader, body, 0, this.userAddress);
 			return new ReceiveResults.ReceiveResult(this.userAddress, msg);

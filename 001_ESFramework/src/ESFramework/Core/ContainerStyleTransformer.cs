@@ -37,7 +37,7 @@ namespace ESFramework.Core
             IMessage ret = msg;
             for (int i = 0; i <list.Count; i++)//顺序
             {
-                IMessageTransformer tx = this.list[i] as IMessageTransformer;
+                IMessageTransformer tx = this.list[i];
                 ret = tx.CaptureReceivedMessage(ret);
             }
             return ret;
@@ -57,7 +57,7 @@ namespace ESFramework.Core
             IMessage ret = msg;
             for (int i = this.list.Count - 1; i >= 0; i--)//倒序
             {
-                IMessageTransformer tx = this.list[i] as IMessageTransformer;
+                IMessageTransformer tx = this.list[i];
                 ret = tx.CaptureBeforeSendMessage(ret);
             }
             return ret;

@@ -51,35 +51,9 @@ namespace ESFramework.Core
         {
             return msg;
         }
-        private CbGeneric<IMessage> messageForbidden;
-
         /// <summary>
         /// Message被forbid
         /// </summary>
-        public event CbGeneric<IMessage> MessageForbidden
-        {
-            add
-            {
-                CbGeneric<IMessage> current = this.messageForbidden;
-                CbGeneric<IMessage> tmp;
-                do
-                {
-                    tmp = current;
-                    CbGeneric<IMessage> combination = (CbGeneric<IMessage>)System.Delegate.Combine(tmp, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.messageForbidden, combination, tmp);
-                } while (!object.ReferenceEquals(current, tmp));
-            }
-            remove
-            {
-                CbGeneric<IMessage> current = this.messageForbidden;
-                CbGeneric<IMessage> tmp;
-                do
-                {
-                    tmp = current;
-                    CbGeneric<IMessage> combination = (CbGeneric<IMessage>)System.Delegate.Remove(tmp, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.messageForbidden, combination, tmp);
-                } while (!object.ReferenceEquals(current, tmp));
-            }
-        }
+        public event CbGeneric<IMessage> MessageForbidden;
     }
 }

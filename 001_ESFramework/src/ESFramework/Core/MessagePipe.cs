@@ -11,7 +11,6 @@ namespace ESFramework.Core
         private IMessageSpy messageSpy;
         private IMessageSpy gatewayMessageSpy;
 
-        private CbGeneric<IMessage> messageForbidden;
         private static CbGeneric<IMessage> MessageForbiddenEmptyDelegate;
 
         public MessagePipe()
@@ -70,31 +69,7 @@ namespace ESFramework.Core
         /// <summary>
         /// Message被forbid
         /// </summary>
-        public event CbGeneric<IMessage> MessageForbidden
-        {
-            add
-            {
-                CbGeneric<IMessage> current = this.messageForbidden;
-                CbGeneric<IMessage> tmp;
-                do
-                {
-                    tmp = current;
-                    CbGeneric<IMessage> combination = (CbGeneric<IMessage>)System.Delegate.Combine(tmp, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.messageForbidden, combination, tmp);
-                } while (!object.ReferenceEquals(current, tmp));
-            }
-            remove
-            {
-                CbGeneric<IMessage> current = this.messageForbidden;
-                CbGeneric<IMessage> tmp;
-                do
-                {
-                    tmp = current;
-                    CbGeneric<IMessage> combination = (CbGeneric<IMessage>)System.Delegate.Remove(tmp, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.messageForbidden, combination, tmp);
-                } while (!object.ReferenceEquals(current, tmp));
-            }
-        }
+        public event CbGeneric<IMessage> MessageForbidden;
 
         /// <summary>
         /// 实例
@@ -104,14 +79,14 @@ namespace ESFramework.Core
             bool allowSendOut = this.messageSpy.SpyMessageToBeSent(msg);
             if (!allowSendOut)
             {
-                this.messageForbidden(msg);
+                this.MessageForbidden(msg);
                 return null;
             }
             IMessage handledMessage = this.messageTransformer.CaptureBeforeSendMessage(msg);
             allowSendOut = this.gatewayMessageSpy.SpyMessageToBeSent(handledMessage);
             if (!allowSendOut)
             {
-                this.messageForbidden(msg);
+                this.MessageForbidden(msg);
                 return null;
             }
             else
@@ -128,14 +103,14 @@ namespace ESFramework.Core
             bool allowPipeIn = this.gatewayMessageSpy.SpyMessageReceived(msg);
             if (!allowPipeIn)
             {
-                this.messageForbidden(msg);
+                this.MessageForbidden(msg);
                 return null;
             }
             IMessage handledMessage = this.messageTransformer.CaptureReceivedMessage(msg);
             allowPipeIn = this.messageSpy.SpyMessageReceived(handledMessage);
             if (!allowPipeIn)
             {
-                this.messageForbidden(msg);
+                this.MessageForbidden(msg);
                 return null;
             }
             else
