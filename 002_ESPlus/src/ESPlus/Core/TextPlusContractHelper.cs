@@ -100,13 +100,13 @@ namespace ESPlus.Core
     {
         #region ITextContractHelper Members
 
-        private string startToken = EncodedStringLookup.l("PABNAGUAcwBzAGEAZwBlAD4A");
+        private string startToken = EncodedStringLookup.DecodeBase64Unicode("PABNAGUAcwBzAGEAZwBlAD4A");
         public string StartToken
         {
             get { return startToken; }
         }
 
-        private string endToken = EncodedStringLookup.l("PAAvAE0AZQBzAHMAYQBnAGUAPgA=");
+        private string endToken = EncodedStringLookup.DecodeBase64Unicode("PAAvAE0AZQBzAHMAYQBnAGUAPgA=");
         public string EndToken
         {
             get { return endToken; }
@@ -120,12 +120,12 @@ namespace ESPlus.Core
                 document.XmlResolver = null;
                 document.LoadXml(msg);
                 XmlNode docNode = document.ChildNodes[0];
-                XmlNode header_Node = XmlHelper.GetChildNode(docNode, EncodedStringLookup.l("SABlAGEAZABlAHIA"));
+                XmlNode header_Node = XmlHelper.GetChildNode(docNode, EncodedStringLookup.DecodeBase64Unicode("SABlAGEAZABlAHIA"));
                 TextMessageHeader result = new TextMessageHeader();
-                result.UserID = XmlHelper.GetPropertyValue(header_Node, EncodedStringLookup.l("VQBzAGUAcgBJAEQA"));
-                result.MessageType = int.Parse(XmlHelper.GetPropertyValue(header_Node, EncodedStringLookup.l("VAB5AHAAZQA=")));
-                result.MessageID = int.Parse(XmlHelper.GetPropertyValue(header_Node, EncodedStringLookup.l("TQBlAHMAcwBhAGcAZQBJAEQA")));
-                result.DestUserID = XmlHelper.GetPropertyValue(header_Node, EncodedStringLookup.l("RABlAHMAdABVAHMAZQByAEkARAA="));
+                result.UserID = XmlHelper.GetPropertyValue(header_Node, EncodedStringLookup.DecodeBase64Unicode("VQBzAGUAcgBJAEQA"));
+                result.MessageType = int.Parse(XmlHelper.GetPropertyValue(header_Node, EncodedStringLookup.DecodeBase64Unicode("VAB5AHAAZQA=")));
+                result.MessageID = int.Parse(XmlHelper.GetPropertyValue(header_Node, EncodedStringLookup.DecodeBase64Unicode("TQBlAHMAcwBhAGcAZQBJAEQA")));
+                result.DestUserID = XmlHelper.GetPropertyValue(header_Node, EncodedStringLookup.DecodeBase64Unicode("RABlAHMAdABVAHMAZQByAEkARAA="));
                 return result;
             }
             catch
@@ -161,21 +161,21 @@ namespace ESPlus.Core
         private string FormatText(IMessageHeader header, object body)
         {
             XmlDocument document = new XmlDocument();
-            document.LoadXml(EncodedStringLookup.l("PABNAGUAcwBzAGEAZwBlAD4APAAvAE0AZQBzAHMAYQBnAGUAPgA="));
+            document.LoadXml(EncodedStringLookup.DecodeBase64Unicode("PABNAGUAcwBzAGEAZwBlAD4APAAvAE0AZQBzAHMAYQBnAGUAPgA="));
             XmlNode rootNode = document.ChildNodes[0];
             #region Header
-            XmlNode headerNode = document.CreateElement(EncodedStringLookup.l("SABlAGEAZABlAHIA"));
-            XmlHelper.SetPropertyValue(headerNode, EncodedStringLookup.l("VQBzAGUAcgBJAEQA"), header.UserID, XmlPropertyPosition.Attribute);
-            XmlHelper.SetPropertyValue(headerNode, EncodedStringLookup.l("VAB5AHAAZQA="), header.MessageType.ToString(), XmlPropertyPosition.Attribute);
-            XmlHelper.SetPropertyValue(headerNode, EncodedStringLookup.l("TQBlAHMAcwBhAGcAZQBJAEQA"), header.MessageID.ToString(), XmlPropertyPosition.Attribute);
-            XmlHelper.SetPropertyValue(headerNode, EncodedStringLookup.l("RABlAHMAdABVAHMAZQByAEkARAA="), header.DestUserID, XmlPropertyPosition.Attribute);
+            XmlNode headerNode = document.CreateElement(EncodedStringLookup.DecodeBase64Unicode("SABlAGEAZABlAHIA"));
+            XmlHelper.SetPropertyValue(headerNode, EncodedStringLookup.DecodeBase64Unicode("VQBzAGUAcgBJAEQA"), header.UserID, XmlPropertyPosition.Attribute);
+            XmlHelper.SetPropertyValue(headerNode, EncodedStringLookup.DecodeBase64Unicode("VAB5AHAAZQA="), header.MessageType.ToString(), XmlPropertyPosition.Attribute);
+            XmlHelper.SetPropertyValue(headerNode, EncodedStringLookup.DecodeBase64Unicode("TQBlAHMAcwBhAGcAZQBJAEQA"), header.MessageID.ToString(), XmlPropertyPosition.Attribute);
+            XmlHelper.SetPropertyValue(headerNode, EncodedStringLookup.DecodeBase64Unicode("RABlAHMAdABVAHMAZQByAEkARAA="), header.DestUserID, XmlPropertyPosition.Attribute);
             rootNode.AppendChild(headerNode);
             #endregion
 
             #region Body
             if (body != null)
             {
-                XmlNode bodyNode = document.CreateElement(EncodedStringLookup.l("QgBvAGQAeQA="));
+                XmlNode bodyNode = document.CreateElement(EncodedStringLookup.DecodeBase64Unicode("QgBvAGQAeQA="));
                 XmlHelper.FillObjectNode(bodyNode, body);
                 rootNode.AppendChild(bodyNode);
             }
@@ -192,7 +192,7 @@ namespace ESPlus.Core
             document.XmlResolver = null;
             document.LoadXml(xml);
             XmlNode docNode = document.ChildNodes[0];
-            XmlNode bodyNode = XmlHelper.GetChildNode(docNode, EncodedStringLookup.l("QgBvAGQAeQA="));
+            XmlNode bodyNode = XmlHelper.GetChildNode(docNode, EncodedStringLookup.DecodeBase64Unicode("QgBvAGQAeQA="));
 
             if (bodyNode == null)
             {
