@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
+using ESFramework.Engine.Tcp.Server;
 using ESFramework.Server.UserManagement;
 using ESFramework.SL.Application.Basic;
 using ESFramework.SL.Rapid;
@@ -91,6 +94,29 @@ namespace Tests.EndToEnd
                 Thread.Sleep(100);
             }
             Assert.False(server.UserManager.IsUserOnLine("alice"));
+        }
+
+        [Fact]
+        public void CloseWhileReconnecting_EndsTheAttemptsWithoutAnException()
+        {
+            int port;
+            RapidServerEngine server = Harness.StartServer(out port);
+            RapidPassiveEngine alice = Harness.Logon(port, "alice", new ClientRecorder());
+            ManualResetEvent reconnecting = new ManualResetEvent(false);
+            alice.TcpPassiveEngine.ConnectionRebuildStart += delegate { reconnecting.Set(); };
+
+            ((TcpServerEngine)typeof(RapidServerEngine).GetField("tcpServerEngine", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(server)).Stop();
+            Assert.True(reconnecting.WaitOne(10000));
+            // The refused attempts run a while first: their completions come from the thread pool.
+            Thread.Sleep(2000);
+            alice.Close();
+
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            listener.Start();
+            Thread.Sleep(1000);
+            Assert.False(listener.Pending());
+            listener.Stop();
         }
 
         [Fact]

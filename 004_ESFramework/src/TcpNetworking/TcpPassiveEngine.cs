@@ -28,6 +28,7 @@ namespace TcpNetworking
         private bool connected = false;
         private object teardownLocker = new object();
         private bool autoReconnect = false;
+        private bool disposed = false;
         private int maxRetryCount = int.MaxValue;
         private DnsEndPoint endPoint;
 
@@ -129,13 +130,22 @@ namespace TcpNetworking
                 int attempts = 0;
                 do
                 {
-                    socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    SocketAsyncEventArgs socketAsyncEventArgs = new SocketAsyncEventArgs();
-                    socketAsyncEventArgs.RemoteEndPoint = endPoint;
-                    socketAsyncEventArgs.Completed += OnConnectCompleted;
-                    if (!socket.ConnectAsync(socketAsyncEventArgs))
+                    // Each attempt starts under the lock that Dispose marks the engine disposed
+                    // under, so once the engine is disposed no further attempt is made.
+                    lock (teardownLocker)
                     {
-                        OnConnectCompleted(socket, socketAsyncEventArgs);
+                        if (disposed)
+                        {
+                            return;
+                        }
+                        socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                        SocketAsyncEventArgs socketAsyncEventArgs = new SocketAsyncEventArgs();
+                        socketAsyncEventArgs.RemoteEndPoint = endPoint;
+                        socketAsyncEventArgs.Completed += OnConnectCompleted;
+                        if (!socket.ConnectAsync(socketAsyncEventArgs))
+                        {
+                            OnConnectCompleted(socket, socketAsyncEventArgs);
+                        }
                     }
                     connectDone.WaitOne();
                     connectDone.Reset();
@@ -216,7 +226,7 @@ namespace TcpNetworking
                 if (autoReconnect)
                 {
                     // Auto-reconnect retries every 10 ms, up to MaxRetryCount4AutoReconnect times,
-                    // which is int.MaxValue unless it is changed.
+                    // which is int.MaxValue unless it is changed, until the engine is disposed.
                     Reconnect(maxRetryCount, 10);
                 }
                 return;
@@ -334,7 +344,13 @@ namespace TcpNetworking
         }
         public void Dispose()
         {
-            connectDone.Close();
+            lock (teardownLocker)
+            {
+                disposed = true;
+            }
+            // The event is set rather than closed, so a reconnect loop that waits on its attempt
+            // goes on and stops at its next attempt instead of waiting on a closed handle.
+            connectDone.Set();
             // Auto-reconnect is turned off before the socket is closed, so the close does not
             // start a reconnect loop.
             autoReconnect = false;
